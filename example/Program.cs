@@ -1,0 +1,34 @@
+using System;
+using System.Globalization;
+using Selmelix.Grid;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// The start: plays Unity's part. It loads the level, runs the player loop for a number of
+    /// seconds of game time (the first argument, 60 by default) and prints what a player would see.
+    /// </summary>
+    public static class Program
+    {
+        private const float FrameTime = 1f / 30f;
+
+        public static void Main(string[] args)
+        {
+            float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 60f;
+            Level level = Level.Load();
+
+            for (int frame = 1; frame * FrameTime <= seconds; frame++)
+            {
+                Engine.Step(FrameTime);
+                if (frame % 150 == 0)
+                    Report(level);
+            }
+        }
+
+        private static void Report(Level level)
+        {
+            Console.WriteLine($"t={Time.time:F0}s  room tiles: {level.roomTiles.Items.Count}");
+        }
+    }
+}
