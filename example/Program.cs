@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Selmelix.Grid;
 using UnityEngine;
 
 namespace Example
@@ -28,7 +27,8 @@ namespace Example
 
         private static void Report(Level level)
         {
-            Console.WriteLine($"t={Time.time:F0}s  room tiles: {level.roomTiles.Items.Count}");
+            Console.WriteLine($"t={Time.time:F0}s  money {level.money.value}  rating {level.rating.value}  " +
+                $"room tiles {level.roomTiles.Items.Count}  camera {level.cameraRig.transform.position} fov {level.mainCamera.fieldOfView:F1}");
         }
     }
 }
