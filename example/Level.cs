@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Selmelix.Actors;
+using Selmelix.AI;
 using Selmelix.AI.StateMachines;
 using Selmelix.Construction;
 using Selmelix.Grid;
@@ -12,7 +15,9 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
+using UnityEngine.UI;
 using static Example.Loader;
+using Object = UnityEngine.Object;
 
 namespace Example
 {
@@ -46,7 +51,16 @@ namespace Example
         public UIPanel uiPanel;
         public EventSystem eventSystem;
 
-        public GameObject vendingMachine;
+        public VisitorRuntimeSet visitors;
+        public StaffRuntimeSet staff;
+        public InteractableRuntimeSet foodMachines, beds, generators, entrances, altars;
+        public VisitorArchType pilgrims;
+        public VisitorType pilgrim;
+
+        public GameObject vendingMachine, bed, generator, entrance, staffEntrance, altar;
+        public GameObject visitorPrefab, handymanPrefab;
+
+        public SelectionHandling selection;
 
         /// <summary>Builds and activates the level.</summary>
         public static Level Load()
@@ -57,6 +71,7 @@ namespace Example
             level.grid = CreateGrid(level.prefabs.transform, level.roomTiles, Rows, Columns,
                 (row, column) => row >= RoomFirst && row <= RoomLast && column >= RoomFirst && column <= RoomLast);
             level.CreateMachines();
+            level.CreateActors();
             level.CreateManagers();
             level.CreateCamera();
             level.CreateUI();
@@ -64,7 +79,33 @@ namespace Example
             ActivateGrid(level.grid);
             foreach (GameObject go in new[] { level.managers, level.selectionBox, level.placementIndicator, level.cameraRig, level.ui, level.eventSystem.gameObject })
                 go.SetActive(true);
+
+            level.Place(level.entrance, RoomFirst, 5);
+            level.Place(level.vendingMachine, 6, 4);
+            level.Place(level.bed, 6, 7);
+            level.Place(level.generator, 8, 5);
+            foreach (Vector2Int tile in new[] { new Vector2Int(4, 4), new Vector2Int(4, 6), new Vector2Int(5, 8) })
+                level.Spawn(level.visitorPrefab, tile);
+            level.Spawn(level.handymanPrefab, new Vector2Int(RoomLast, RoomLast));
             return level;
+        }
+
+        /// <summary>Places a machine on a tile as a saved level holds it: on the tile, its footprint occupied.</summary>
+        public Interactable Place(GameObject prefab, int row, int column)
+        {
+            GameObject go = Object.Instantiate(prefab);
+            Interactable machine = go.GetComponent<Interactable>();
+            Tile tile = grid.GetTile(new Vector2Int(row, column));
+            tile.PlaceObject(go);
+            foreach (Tile t in grid.GetTilesInRectangle(tile.GridPosition - machine.UpperLeftCornerArray, tile.GridPosition + machine.LowerRightCornerArray))
+                t.SetObjectReference(go);
+            machine.IsPlaced = true;
+            return machine;
+        }
+
+        public T Spawn<T>(T prefab, Vector2Int tile) where T : Object
+        {
+            return Object.Instantiate(prefab, grid.GetTile(tile).transform.position, Quaternion.identity);
         }
 
         private void CreateAssets()
@@ -76,12 +117,21 @@ namespace Example
             worldContexts = Asset<ActiveContextsRuntimeSet>("World Contexts");
             brokenMachines = Asset<InteractableRuntimeSet>("Broken Machines");
             buildables = Asset<BuildableRuntimeSet>("Buildables");
+            visitors = Asset<VisitorRuntimeSet>("Visitors");
+            staff = Asset<StaffRuntimeSet>("Staff");
+            foodMachines = Asset<InteractableRuntimeSet>("Food Machines");
+            beds = Asset<InteractableRuntimeSet>("Beds");
+            generators = Asset<InteractableRuntimeSet>("Generators");
+            entrances = Asset<InteractableRuntimeSet>("Entrances");
+            altars = Asset<InteractableRuntimeSet>("Altars");
+            pilgrims = Asset<VisitorArchType>("Pilgrims");
+            pilgrim = Asset<VisitorType>("Pilgrim").Set("archType", pilgrims);
         }
 
         private CurrencyVariable Currency(string name, int value)
         {
             GameObject popup = Create(name + "Popup", prefabs.transform);
-            Create("Amount", popup.transform, typeof(UnityEngine.UI.Text));
+            Create("Amount", popup.transform, typeof(Text));
             return Asset<CurrencyVariable>(name).Set("_value", value).Set("startValue", value)
                 .Set("positiveColorValue", Color.green).Set("negativeColorValue", Color.red)
                 .Set("particleOnChange", popup);
@@ -91,7 +141,7 @@ namespace Example
         /// A machine prefab with the machine state machine: Free takes the head of the queue, InUse
         /// runs the interaction and completes it.
         /// </summary>
-        private GameObject MachinePrefab(string name, InteractableRuntimeSet set, int cost, int power, bool requiresPower, int[] dimensions)
+        private Interactable MachinePrefab(string name, InteractableRuntimeSet set, int cost, int power, bool requiresPower, int[] dimensions)
         {
             GameObject go = Create(name, prefabs.transform, typeof(Interactable), typeof(RegisterInteractable),
                 typeof(RegisterBuildable), typeof(BoxCollider));
@@ -123,12 +173,137 @@ namespace Example
                 .Set("money", money)
                 .Set("rating", rating)
                 .Set("brokenInteractables", brokenMachines);
-            return go;
+            return machine;
         }
 
         private void CreateMachines()
         {
-            vendingMachine = MachinePrefab("VendingMachine", Asset<InteractableRuntimeSet>("Food Machines"), 100, 2, false, new[] { 0, 0, 0, 0 });
+            vendingMachine = MachinePrefab("VendingMachine", foodMachines, 100, 2, true, new[] { 0, 0, 0, 0 })
+                .Set("hungerOnStart", Int(10)).Set("hungerOnExit", Int(40)).Set("healthOnExit", Int(20))
+                .Set("costOnUsage", Int(15)).Set("ratingOnUsage", Int(10)).gameObject;
+            bed = MachinePrefab("Bed", beds, 150, 1, true, new[] { 0, 1, 0, 0 })
+                .Set("staminaOnExit", Int(60)).Set("costOnUsage", Int(20)).Set("ratingOnUsage", Int(10)).gameObject;
+            entrance = MachinePrefab("Entrance", entrances, 200, 0, false, new[] { 0, 0, 0, 0 }).Set("_canBeBroken", false).gameObject;
+            Entrance door = entrance.AddComponent<Entrance>().Set("timeToRotate", 1f).Set("timeToStartClose", 2f);
+            door.rotatingObject = Create("Door", entrance.transform);
+            staffEntrance = MachinePrefab("StaffEntrance", entrances, 250, 0, false, new[] { 0, 0, 0, 0 }).Set("_canBeBroken", false).gameObject;
+
+            altar = MachinePrefab("Altar", altars, 300, 0, false, new[] { 0, 0, 0, 0 })
+                .Set("healthOnExit", Int(10)).Set("ratingOnUsage", Int(25)).gameObject;
+            GameObject aura = Create("Aura", altar.transform, typeof(BoxCollider), typeof(StatAoE));
+            aura.GetComponent<BoxCollider>().Set("m_Size", new Vector3(5f, 2f, 5f)).Set("m_IsTrigger", true);
+            aura.GetComponent<StatAoE>().Set("healthAoE", Int(2)).Set("staminaAoE", Int(1)).Set("visitorArchType", pilgrims);
+
+            Interactable coil = MachinePrefab("GeneratorCoil", generators, 400, 0, false, new[] { 0, 0, 0, 0 });
+            generator = coil.gameObject;
+            coil.Set("_breakChanceIncrease", 0.1f);
+            Generator power = generator.AddComponent<Generator>();
+            generator.AddComponent<LineRenderer>();
+            GameObject explosion = Create("Explosion", generator.transform, typeof(StatExplosion));
+            explosion.SetActive(false);
+            explosion.GetComponent<StatExplosion>().Set("healthAoE", Int(-30)).Set("staminaAoE", Int(-10));
+            power.m_explosion = explosion.GetComponent<StatExplosion>();
+            power.rangePrefab = Create("RangeDisc", prefabs.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            power.explosionPrefab = Create("ExplosionFx", prefabs.transform);
+            power.poweredMaterial = PlainMaterial("Powered", Color.cyan);
+            power.unpoweredMaterial = PlainMaterial("Unpowered", Color.gray);
+            power.rangePoweredMaterial = PlainMaterial("RangePowered", Color.cyan);
+            power.rangeUnpoweredMaterial = PlainMaterial("RangeUnpowered", Color.gray);
+            power.Set("m_range", 6f).Set("m_breakTimer", 10f).Set("m_explosionChancePerPoweredObject", 0.25f);
+        }
+
+        private static Task Need(string name, InteractableRuntimeSet set, float health, float stamina, float hunger)
+        {
+            return Asset<Task>(name).Set("set", set).Set("_defaultWeight", Float(1f))
+                .Set("_healthWeightModifier", Float(health)).Set("_staminaWeightModifier", Float(stamina))
+                .Set("_hungerWeightModifier", Float(hunger)).Set("distanceModifier", Float(1f)).Set("inUsePenalty", Float(-5f));
+        }
+
+        private static Stat Stat(Stat stat, int start, int tick)
+        {
+            return stat.Set("_startValue", Int(start)).Set("_minStartOffset", Int(-5)).Set("_maxStartOffset", Int(5))
+                .Set("_maxValue", Int(100)).Set("_tickRate", Int(tick));
+        }
+
+        /// <summary>
+        /// An actor prefab with its agent, animator, collider, world canvas and state machine. Visitors
+        /// also leave when their time is up.
+        /// </summary>
+        private T ActorPrefab<T>(string name, TaskSet needs, TaskSet wants) where T : Actor
+        {
+            GameObject go = Create(name, prefabs.transform, typeof(T), typeof(NavMeshAgent), typeof(Animator), typeof(BoxCollider),
+                typeof(T) == typeof(Visitor) ? typeof(RegisterVisitor) : typeof(RegisterStaff));
+            go.GetComponent<NavMeshAgent>().Set("m_StoppingDistance", 0.3f).enabled = false;
+            go.GetComponent<BoxCollider>().Set("m_Center", new Vector3(0f, 0.9f, 0f)).Set("m_Size", new Vector3(0.6f, 1.8f, 0.6f));
+            if (typeof(T) == typeof(Visitor))
+                go.GetComponent<RegisterVisitor>().Set("_set", visitors);
+            else
+                go.GetComponent<RegisterStaff>().Set("_set", staff);
+
+            GameObject canvas = Create("WorldCanvas", go.transform);
+            Image bar = Create("RadialBar", canvas.transform, typeof(Image)).GetComponent<Image>();
+            canvas.SetActive(false);
+
+            T actor = go.GetComponent<T>();
+            actor.Set("_needs", needs).Set("_wants", wants)
+                .Set("wantsThreshold", Float(20f)).Set("distanceModifier", Float(1f)).Set("inUsePenalty", Float(-5f))
+                .Set("galacticRatingReference", rating).Set("ratingChangeOnDeath", -20)
+                .Set("visitorWorldCanvas", canvas).Set("radialProgressionBar", bar)
+                .Set("deathParticle", Create("DeathParticle", prefabs.transform))
+                .Set("roomTiles", roomTiles).Set("randomPosSuspendTime", 8f);
+
+            bool visitor = typeof(T) == typeof(Visitor);
+            Transition leave = To(5, null, Is("IsReadyToLeave"));
+            Transition[] Leaving(params Transition[] transitions) => visitor ? new[] { leave }.Concat(transitions).ToArray() : transitions;
+            var states = new List<State>
+            {
+                State("Idle", null, new UnityAction[] { actor.Idle, actor.DecreaseIdleTime },
+                    Leaving(To(1, null, Is("HasTask")), To(4, null, Is("CanGoToRandomPos")))),
+                State("Walk", new UnityAction[] { actor.SetTaskAsDestination }, new UnityAction[] { actor.UpdateNavMeshAgent },
+                    Leaving(To(2, null, Is("HasArrivedAtTask")))),
+                State("Queue", new UnityAction[] { actor.EnterQueue }, new UnityAction[] { actor.UpdateQueuePosition },
+                    Leaving(To(3, null, Is("IsInQueue", false)), To(0, null, Is("HasTask", false)))),
+                State("Interact", new UnityAction[] { actor.InteractWithGoal }, null,
+                    Leaving(To(0, null, Is("HasTask", false)))),
+                State("Wander", new UnityAction[] { actor.RandomPoint }, new UnityAction[] { actor.UpdateNavMeshAgent },
+                    Leaving(To(0, null, Is("HasArrivedAtTask")))),
+            };
+            if (visitor)
+            {
+                states.Add(State("Leave", new UnityAction[] { actor.GoHome }, new UnityAction[] { actor.UpdateNavMeshAgent },
+                    To(6, null, Is("HasArrivedAtTask"))));
+                states.Add(State("Home", new UnityAction[] { actor.Dissapear }, null));
+            }
+            actor.Set("_stateMachine", Machine(states.ToArray()));
+            return actor;
+        }
+
+        private void CreateActors()
+        {
+            TaskSet needs = Asset<TaskSet>("Pilgrim Needs").Set("tasks", new[]
+            {
+                Need("Eat", foodMachines, 0.5f, 0f, 1f),
+                Need("Sleep", beds, 0f, 1f, 0f),
+            });
+            TaskSet wants = Asset<TaskSet>("Pilgrim Wants").Set("tasks", new[] { Need("Pray", altars, 0f, 0f, 0f) });
+
+            Visitor visitor = ActorPrefab<Visitor>("Pilgrim", needs, wants);
+            visitorPrefab = visitor.gameObject;
+            GameObject hungerIcon = Create("HungerIcon", visitorPrefab.transform);
+            GameObject sleepIcon = Create("SleepIcon", visitorPrefab.transform);
+            hungerIcon.SetActive(false);
+            sleepIcon.SetActive(false);
+            visitor.Set("_archType", pilgrims).Set("_visitorType", pilgrim)
+                .Set("_minRandomWeightOffset", Float(-5f)).Set("_maxRandomWeightOffset", Float(5f))
+                .Set("hungerIcon", hungerIcon).Set("sleepIcon", sleepIcon);
+            Stat(visitor.health, 80, -1);
+            Stat(visitor.stamina, 70, -1);
+            Stat(visitor.hunger, 60, -2);
+            Stat(visitor.time, 90, -1);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(visitor.health.onStatZero, visitor.Die);
+
+            TaskSet repairs = Asset<TaskSet>("Handyman Tasks").Set("tasks", new[] { Need("Repair", brokenMachines, 0f, 0f, 0f) });
+            handymanPrefab = ActorPrefab<Staff>("Handyman", repairs, repairs).Set("currencyCostPerSecond", 5).Set("currency", money).gameObject;
         }
 
         private void CreateManagers()
@@ -177,6 +352,38 @@ namespace Example
             ui = Create("UI", null, typeof(UIPanel));
             uiPanel = ui.GetComponent<UIPanel>().Set("inputSet", uiContexts);
             eventSystem = Create("EventSystem", null, typeof(EventSystem)).GetComponent<EventSystem>();
+            CreateSelectionViews();
+        }
+
+        private static T Element<T>(string name, Transform parent) where T : Component
+        {
+            return Create(name, parent, typeof(T)).GetComponent<T>();
+        }
+
+        /// <summary>SelectionHandling on Managers with its visitor and building views.</summary>
+        private void CreateSelectionViews()
+        {
+            selection = managers.AddComponent<SelectionHandling>();
+            Transform visitorView = Create("VisitorView", ui.transform).transform;
+            Transform buildingView = Create("BuildingView", ui.transform).transform;
+            selection.selectedVisitorView = visitorView.gameObject;
+            selection.selectedInteractableView = buildingView.gameObject;
+            selection.visitorNameText = Element<Text>("Name", visitorView);
+            selection.visitorTimeText = Element<Text>("Time", visitorView);
+            selection.visitorTypeText = Element<Text>("Type", visitorView);
+            selection.visitorHungerBarBg = Element<Image>("HungerBarBg", visitorView);
+            selection.visitorHungerBar = Element<Image>("HungerBar", selection.visitorHungerBarBg.transform);
+            selection.visitorSleepBarBg = Element<Image>("SleepBarBg", visitorView);
+            selection.visitorSleepBar = Element<Image>("SleepBar", selection.visitorSleepBarBg.transform);
+            selection.buildableNameText = Element<Text>("Name", buildingView);
+            selection.buildableBrokenText = Element<Text>("Broken", buildingView);
+            selection.buildablePowerText = Element<Text>("Power", buildingView);
+            selection.buildableSellButton = Element<Button>("SellButton", buildingView);
+            selection.visitorBarGradient.colorKeys = new[] { new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.green, 1f) };
+            selection.visitorViewPositionOffset = new Vector3(0f, 40f, 0f);
+            selection.buildableViewPositionOffset = new Vector3(0f, 40f, 0f);
+            visitorView.gameObject.SetActive(false);
+            buildingView.gameObject.SetActive(false);
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 using System;
 using System.Globalization;
+using System.Linq;
+using Selmelix.Actors;
+using Selmelix.Interactables;
 using UnityEngine;
 
 namespace Example
@@ -15,6 +18,7 @@ namespace Example
         public static void Main(string[] args)
         {
             float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 60f;
+            UnityEngine.Random.InitState(7);
             Level level = Level.Load();
 
             for (int frame = 1; frame * FrameTime <= seconds; frame++)
@@ -27,8 +31,20 @@ namespace Example
 
         private static void Report(Level level)
         {
-            Console.WriteLine($"t={Time.time:F0}s  money {level.money.value}  rating {level.rating.value}  " +
+            Console.WriteLine($"--- t={Time.time:F0}s  money {level.money.value}  rating {level.rating.value}  " +
                 $"room tiles {level.roomTiles.Items.Count}  camera {level.cameraRig.transform.position} fov {level.mainCamera.fieldOfView:F1}");
+            foreach (Visitor v in level.visitors.Items)
+            {
+                Console.WriteLine($"  {v.GetName(),-14} {v.stateMachine.GetCurrentStateName(),-8} hunger {v.hunger.currentValue,3}  " +
+                    $"stamina {v.stamina.currentValue,3}  health {v.health.currentValue,3}  time {v.time.currentValue,3}");
+            }
+            foreach (Staff s in level.staff.Items)
+                Console.WriteLine($"  {s.GetName(),-14} {s.stateMachine.GetCurrentStateName(),-8} (handyman)");
+            foreach (Interactable m in Interactable.s_Interactables.Where(m => m.IsPlaced))
+            {
+                string power = m.RequiresPower ? (m.IsPowered ? "powered" : "unpowered") : "needs no power";
+                Console.WriteLine($"  {m.name,-22} {(m.isBroken ? "BROKEN" : "working")}, {power}");
+            }
         }
     }
 }

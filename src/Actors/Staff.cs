@@ -43,11 +43,12 @@ namespace Selmelix.Actors
 
         private void OnEnable()
         {
+            InvokeRepeating("TickVitals", 1, 1);
         }
 
         /// <summary>
-        /// Deducts currencyCostPerSecond each time it is called. It is meant to be called once a
-        /// second, through StaffRuntimeSet.TickCost.
+        /// Deducts currencyCostPerSecond each time it is called: once a second, started in
+        /// OnEnable. StaffRuntimeSet.TickCost calls it for every registered staff member.
         /// </summary>
         public void TickVitals()
         {

@@ -43,15 +43,15 @@ namespace Selmelix.AI.StateMachines
         /// <param name="target">Target.</param>
         public virtual bool IsMet<T> (T target)
 		{
-			// The Float case runs TestInt and the Int case runs TestFloat, so the stored type
-			// decides which field and which cast are used. An unknown type is never met.
+			// Each type runs its own test, which reads its field and casts the method's result.
+			// An unknown type is never met.
 			switch ((ConditionTypes)conditionType) {
 			case ConditionTypes.Bool:
 				return TestBool (target);
 			case ConditionTypes.Float:
-				return TestInt (target);
-			case ConditionTypes.Int:
 				return TestFloat (target);
+			case ConditionTypes.Int:
+				return TestInt (target);
 			case ConditionTypes.String:
                     return TestString(target);
                 default:
