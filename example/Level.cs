@@ -8,7 +8,10 @@ using Selmelix.Construction;
 using Selmelix.Grid;
 using Selmelix.Input;
 using Selmelix.Interactables;
+using Selmelix.PlayerTask;
 using Selmelix.Sets;
+using Selmelix.UI;
+using FenvaVia;
 using Selmelix.Utilities;
 using Selmelix.Variables;
 using UnityEngine;
@@ -61,6 +64,16 @@ namespace Example
         public GameObject visitorPrefab, handymanPrefab;
 
         public SelectionHandling selection;
+        public UIBuildModeList buildList;
+        public MenuButton menuButton;
+        public Progression progression;
+        public Tutorial tutorial;
+        public Text tutorialText, taskHeader;
+        public GameObject game, mainMenu, escapeMenu, pauseOverlay;
+        public Cheating cheating;
+        public Camera flyCamera;
+        public TimeManager timeManager;
+        public SceneLoader sceneLoader;
 
         /// <summary>Builds and activates the level.</summary>
         public static Level Load()
@@ -77,7 +90,8 @@ namespace Example
             level.CreateUI();
 
             ActivateGrid(level.grid);
-            foreach (GameObject go in new[] { level.managers, level.selectionBox, level.placementIndicator, level.cameraRig, level.ui, level.eventSystem.gameObject })
+            foreach (GameObject go in new[] { level.managers, level.selectionBox, level.placementIndicator, level.cameraRig,
+                level.flyCamera.gameObject, level.ui, level.eventSystem.gameObject, level.game })
                 go.SetActive(true);
 
             level.Place(level.entrance, RoomFirst, 5);
@@ -353,6 +367,147 @@ namespace Example
             uiPanel = ui.GetComponent<UIPanel>().Set("inputSet", uiContexts);
             eventSystem = Create("EventSystem", null, typeof(EventSystem)).GetComponent<EventSystem>();
             CreateSelectionViews();
+            CreateBuildMenu();
+            CreateProgression();
+            CreateGameControls();
+        }
+
+        private Button UIButton(string name, Transform parent, params UnityAction[] onClick)
+        {
+            Button button = Element<Button>(name, parent);
+            foreach (UnityAction call in onClick)
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, call);
+            return button;
+        }
+
+        /// <summary>
+        /// The build menu: a button that pops it in and out and picks the Interactable tool, and the
+        /// list of buildables, of which the generator, staff entrance and altar start locked.
+        /// </summary>
+        private void CreateBuildMenu()
+        {
+            GameObject entry = Create("BuildEntry", prefabs.transform, typeof(BuildableReferences), typeof(Button));
+            BuildableReferences references = entry.GetComponent<BuildableReferences>();
+            references.nameText = Element<Text>("Name", entry.transform);
+            references.descriptionText = Element<Text>("Description", entry.transform);
+            references.moneyValue = Element<Text>("Money", entry.transform);
+            references.powerValue = Element<Text>("Power", entry.transform);
+            references.icon = Element<Image>("Icon", entry.transform);
+            references.lockedOverlay = Create("Locked", entry.transform);
+
+            Transform menu = Create("BuildMenu", ui.transform).transform;
+            GameObject panel = Create("BuildPanel", menu, typeof(MenuPop), typeof(UIBuildModeList), typeof(Scalable));
+            panel.GetComponent<Scalable>().menuPop = panel.GetComponent<MenuPop>();
+            BuildableInfo Info(GameObject prefab, string description, bool locked) => new BuildableInfo
+            {
+                name = prefab.name, description = description, prefab = prefab, locked = locked,
+                icon = (Sprite)Activator.CreateInstance(typeof(Sprite), true),
+            };
+            buildList = panel.GetComponent<UIBuildModeList>()
+                .Set("entryPrefab", references)
+                .Set("interactableConstruction", interactableConstruction)
+                .Set("buildables", new[]
+                {
+                    Info(entrance, "Lets pilgrims in.", false),
+                    Info(vendingMachine, "Feeds visitors.", false),
+                    Info(bed, "Lets visitors sleep.", false),
+                    Info(generator, "Powers machines in its range.", true),
+                    Info(staffEntrance, "Brings a handyman.", true),
+                    Info(altar, "A place to pray.", true),
+                });
+
+            menuButton = Create("BuildButton", ui.transform, typeof(MenuButton)).GetComponent<MenuButton>();
+            menuButton.menuPop = panel.GetComponent<MenuPop>();
+            menuButton.gameObject.AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(menuButton.GetComponent<Button>().onClick, construction.SwitchModeToInteractables);
+            UIButton("WallButton", ui.transform, construction.SwitchModeToWall);
+        }
+
+        private PlayerTask Goal(Transform list, EventType type, bool shown)
+        {
+            GameObject element = Create(type.ToString(), list);
+            Element<Text>("Text", element.transform).text = type.ToString();
+            Create("Checkmark", element.transform).SetActive(false);
+            element.SetActive(shown);
+            return new PlayerTask { whichEvent = type, taskElementGameobject = element, onEnter = Event(), onCompletion = Event() };
+        }
+
+        /// <summary>The task list with its events wired to the tutorial and the build menu, and the tutorial pop-up.</summary>
+        private void CreateProgression()
+        {
+            Transform popUp = Create("TutorialPopUp", ui.transform).transform;
+            tutorialText = Element<Text>("Text", popUp);
+            tutorial = Create("Tutorial", ui.transform, typeof(Tutorial)).GetComponent<Tutorial>()
+                .Set("textField", tutorialText);
+            tutorial.t = popUp.gameObject;
+            tutorial.disableAfterSeconds = 6f;
+
+            Transform list = Create("Tasks", ui.transform).transform;
+            PlayerTask entranceGoal = Goal(list, EventType.BuildEntrance, true);
+            PlayerTask needsGoal = Goal(list, EventType.BuildBasicNeeds, true);
+            PlayerTask generatorGoal = Goal(list, EventType.BuildGenerator, true);
+            PlayerTask handymanGoal = Goal(list, EventType.HireHandyman, false);
+            PlayerTask gamblerGoal = Goal(list, EventType.RatingForGambler, false);
+            PlayerTask scientistGoal = Goal(list, EventType.RatingForScientists, false);
+            PlayerTask visitorsGoal = Goal(list, EventType.ConcurrentVisitors, true);
+            PlayerTask altarGoal = Goal(list, EventType.BuildAltar, false);
+
+            progression = Create("Progression", ui.transform, typeof(Progression)).GetComponent<Progression>()
+                .Set("taskHeaderText", taskHeader = Element<Text>("Header", list))
+                .Set("money", money).Set("rating", rating).Set("builables", buildables).Set("visitors", visitors)
+                .Set("buildableUI", buildList);
+            progression.secondsToTaskHide = Float(3f);
+            progression.tasks = new[] { entranceGoal, needsGoal, generatorGoal, handymanGoal, gamblerGoal, scientistGoal, visitorsGoal, altarGoal };
+
+            void Wire(UnityEvent unityEvent, UnityAction<int> call, int argument) =>
+                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(unityEvent, call, argument);
+            Wire(entranceGoal.onCompletion, tutorial.ShowText, 0);
+            Wire(needsGoal.onCompletion, progression.EnableBuildable, 3);
+            Wire(generatorGoal.onCompletion, tutorial.ShowText, 1);
+            Wire(handymanGoal.onEnter, tutorial.ShowText, 2);
+            Wire(handymanGoal.onEnter, progression.EnableBuildable, 4);
+            Wire(gamblerGoal.onCompletion, tutorial.ShowText, 4);
+            Wire(scientistGoal.onCompletion, tutorial.ShowText, 5);
+            Wire(altarGoal.onEnter, progression.EnableBuildable, 5);
+        }
+
+        /// <summary>Cheats, the escape menu, time controls, the scene loader and its main menu.</summary>
+        private void CreateGameControls()
+        {
+            flyCamera = Create("FlyCamera", null, typeof(Camera)).GetComponent<Camera>();
+            flyCamera.enabled = false;
+            game = Create("Game", null, typeof(Cheating), typeof(Escape), typeof(TimeManager), typeof(SceneLoader));
+
+            cheating = game.GetComponent<Cheating>();
+            cheating.rating = rating;
+            cheating.money = money;
+            cheating.moneyKey = KeyCode.F1;
+            cheating.ratingKey = KeyCode.F2;
+            cheating.toggleCamera = KeyCode.F3;
+            cheating.unlockAllBuildables = KeyCode.F4;
+            cheating.UI = ui;
+            cheating.flycamera = flyCamera;
+            cheating.ingamecamera = mainCamera;
+            cheating.buildModeList = buildList;
+
+            timeManager = game.GetComponent<TimeManager>();
+            pauseOverlay = Create("PauseOverlay", ui.transform);
+            pauseOverlay.SetActive(false);
+            timeManager.pauseOverlay = pauseOverlay;
+            UIButton("PauseButton", ui.transform, timeManager.Pause);
+            UIButton("PlayButton", ui.transform, timeManager.Resume);
+            UIButton("FastButton", ui.transform, timeManager.Fast);
+
+            sceneLoader = game.GetComponent<SceneLoader>();
+            mainMenu = Create("MainMenu");
+            UIButton("NewGameButton", mainMenu.transform, sceneLoader.StartNewGame);
+            UIButton("ExitButton", mainMenu.transform, sceneLoader.ExitGame);
+            sceneLoader.Set("ingameUI", ui).Set("mainmenuUI", mainMenu);
+
+            escapeMenu = Create("EscapeMenu", ui.transform);
+            UIButton("MainMenuButton", escapeMenu.transform, sceneLoader.LoadMainMenu);
+            escapeMenu.SetActive(false);
+            game.GetComponent<Escape>().Set("escapeKey", KeyCode.Escape).Set("escapeMenu", escapeMenu);
         }
 
         private static T Element<T>(string name, Transform parent) where T : Component
