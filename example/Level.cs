@@ -475,6 +475,7 @@ namespace Example
         private void CreateGameControls()
         {
             flyCamera = Create("FlyCamera", null, typeof(Camera)).GetComponent<Camera>();
+            flyCamera.tag = "MainCamera";
             flyCamera.enabled = false;
             game = Create("Game", null, typeof(Cheating), typeof(Escape), typeof(TimeManager), typeof(SceneLoader));
 
