@@ -10,6 +10,7 @@ using Selmelix.Sets;
 using UnityEngine;
 using Xunit;
 using static Example.Loader;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -497,9 +498,12 @@ namespace Tests
         // --- Helpers
 
         /// <summary>Loads the level and lets the camera's opening zoom settle, so screen points stay put.</summary>
+        /// <summary>The level with a bare room: its machines, visitors and handyman removed.</summary>
         private void Load()
         {
             level = Level.Load();
+            foreach (Component c in Interactable.s_Interactables.Concat<Component>(level.visitors.Items).Concat(level.staff.Items).ToArray())
+                Object.DestroyImmediate(c.gameObject);
             Engine.Step(2f);
         }
 
