@@ -47,8 +47,8 @@ namespace Selmelix.Actors
         }
 
         /// <summary>
-        /// Deducts currencyCostPerSecond each time it is called: once a second, started in
-        /// OnEnable. StaffRuntimeSet.TickCost calls it for every registered staff member.
+        /// Deducts currencyCostPerSecond each time it is called, once a second from the
+        /// InvokeRepeating started in OnEnable.
         /// </summary>
         public void TickVitals()
         {
