@@ -577,7 +577,7 @@ namespace Tests
             Assert.Equal(1, wall.childCount);
             string name = wall.GetChild(0).name;
             WallType type = Enum.Parse<WallType>(name.Substring(5, name.Length - 5 - "(Clone)".Length));
-            return (type, (Orientation)(Mathf.RoundToInt(wall.localEulerAngles.y / 90f) % 4));
+            return (type, (Orientation)((int)Math.Round(wall.localEulerAngles.y / 90f) % 4));
         }
 
         private static GridContainer SmallGrid(int rows, int columns, Func<int, int, bool> isRoom)
