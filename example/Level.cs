@@ -245,14 +245,11 @@ namespace Example
         /// </summary>
         private T ActorPrefab<T>(string name, TaskSet needs, TaskSet wants) where T : Actor
         {
-            GameObject go = Create(name, prefabs.transform, typeof(T), typeof(NavMeshAgent), typeof(Animator), typeof(BoxCollider),
-                typeof(T) == typeof(Visitor) ? typeof(RegisterVisitor) : typeof(RegisterStaff));
+            bool visitor = typeof(T) == typeof(Visitor);
+            GameObject go = Create(name, prefabs.transform, typeof(T), typeof(NavMeshAgent), typeof(Animator), typeof(BoxCollider));
+            go.AddComponent(visitor ? typeof(RegisterVisitor) : typeof(RegisterStaff)).Set("_set", visitor ? (object)visitors : staff);
             go.GetComponent<NavMeshAgent>().Set("m_StoppingDistance", 0.3f).enabled = false;
             go.GetComponent<BoxCollider>().Set("m_Center", new Vector3(0f, 0.9f, 0f)).Set("m_Size", new Vector3(0.6f, 1.8f, 0.6f));
-            if (typeof(T) == typeof(Visitor))
-                go.GetComponent<RegisterVisitor>().Set("_set", visitors);
-            else
-                go.GetComponent<RegisterStaff>().Set("_set", staff);
 
             GameObject canvas = Create("WorldCanvas", go.transform);
             Image bar = Create("RadialBar", canvas.transform, typeof(Image)).GetComponent<Image>();
@@ -266,7 +263,6 @@ namespace Example
                 .Set("deathParticle", Create("DeathParticle", prefabs.transform))
                 .Set("roomTiles", roomTiles).Set("randomPosSuspendTime", 8f);
 
-            bool visitor = typeof(T) == typeof(Visitor);
             Transition leave = To(5, null, Is("IsReadyToLeave"));
             Transition[] Leaving(params Transition[] transitions) => visitor ? new[] { leave }.Concat(transitions).ToArray() : transitions;
             var states = new List<State>

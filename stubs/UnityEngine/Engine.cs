@@ -123,16 +123,26 @@ namespace UnityEngine
         internal static void SendMessage(Object target, string message, params object[] args)
         {
             MethodInfo method = FindMessage(target.GetType(), message, args.Length);
-            if (method == null)
-                return;
+            if (method != null)
+                Call(method, target, args);
+        }
+
+        /// <summary>Calls a script's method; an exception it throws is logged, as Unity does, and the frame goes on.</summary>
+        internal static void Call(MethodInfo method, object target, object[] args)
+        {
             try
             {
                 method.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {
-                Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message + "\n" + e.InnerException.StackTrace);
+                LogException(e.InnerException);
             }
+        }
+
+        private static void LogException(Exception e)
+        {
+            Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
         }
 
         private static void Broadcast(string message)
@@ -431,7 +441,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+                LogException(e);
                 more = false;
             }
 

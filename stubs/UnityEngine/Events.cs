@@ -33,14 +33,7 @@ namespace UnityEngine.Events
                 Debug.LogError("UnityEvent: " + target.GetType().Name + " has no method " + methodName);
                 return;
             }
-            try
-            {
-                method.Invoke(target, hasIntArgument ? new object[] { intArgument } : null);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message + "\n" + e.InnerException.StackTrace);
-            }
+            Engine.Call(method, target, hasIntArgument ? new object[] { intArgument } : null);
         }
     }
 

@@ -114,11 +114,8 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, true)
         {
-            this.name = name;
-            Engine.Attach(this, new Transform());
-            Engine.Register(this);
         }
 
         internal GameObject(string name, bool register)
