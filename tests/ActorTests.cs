@@ -64,7 +64,6 @@ namespace Tests
             Assert.True(done());
         }
 
-        private static Interactable Placed(string name) => Interactable.s_Interactables.First(m => m.name == name + "(Clone)");
 
         private static Visitor[] Visitors(Level level) => level.visitors.Items.ToArray();
 

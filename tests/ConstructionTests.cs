@@ -92,7 +92,7 @@ namespace Tests
             T(10, 8).ForceNewType(TileType.Void);       // (9,7) to (9,9) become unbuildable
             T(9, 5).SetObjectReference(new GameObject("Crate"));
             T(7, 6).SetObjectReference(new GameObject("Crate"));
-            Press(KeyCode.B);
+            Press(KeyCode.B, Frame);
             Renderer box = level.selectionBox.GetComponent<MeshRenderer>();
             Assert.Equal(Color.blue, box.material.color);
 
@@ -104,7 +104,7 @@ namespace Tests
             Assert.Equal(TileType.Room, T(9, 6).Type);
             Assert.All(new[] { T(9, 5), T(9, 7), T(9, 8) }, t => Assert.Equal(TileType.Wall, t.Type));
 
-            Press(KeyCode.R);
+            Press(KeyCode.R, Frame);
             Assert.Equal(Color.red, box.material.color);
             // Mine rows 7-9, columns 3-8, dragged the other way: 13 free buildable Room tiles
             // flip; the free wall (9,3) stays a wall and costs nothing.
@@ -130,7 +130,7 @@ namespace Tests
         {
             Load();
             level.vendingMachine.GetComponent<Interactable>().Dimensions = new[] { 1, 1, 0, 0 };
-            Press(KeyCode.M);
+            Press(KeyCode.M, Frame);
             level.interactableConstruction.SetObjectBeingPlaced(level.vendingMachine);
             GameObject preview = level.interactableConstruction.InteractableBeingBuilt;
             Interactable machine = preview.GetComponent<Interactable>();
@@ -149,31 +149,31 @@ namespace Tests
             Near(new Vector3(2f, 1f, 2f), indicator.transform.localScale);
             Assert.Same(level.invalidMaterial, indicator.GetComponent<Renderer>().material);
             Near(new Vector3(8.5f, 0.5f, 7.5f), anchor.transform.position);
-            Press(KeyCode.Mouse0);
+            Press(KeyCode.Mouse0, Frame);
             Assert.Same(preview, level.interactableConstruction.InteractableBeingBuilt);
             Assert.Equal(1000, level.money.value);
             Assert.False(pivot.IsOccupied);
 
             // R turns a quarter left: the footprint now reaches left and down, all Room.
-            Press(KeyCode.R);
+            Press(KeyCode.R, Frame);
             Assert.Equal(new[] { 1, 0, 0, 1 }, machine.Dimensions);
             Turned(preview.transform, -90f);
             Near(new Vector3(9.5f, 0.5f, 8.5f), anchor.transform.position);
             Near(new Vector3(8f, 0f, 8f), indicator.transform.position);
             Assert.Same(level.validMaterial, indicator.GetComponent<Renderer>().material);
-            Press(KeyCode.T);
+            Press(KeyCode.T, Frame);
             Assert.Equal(new[] { 1, 1, 0, 0 }, machine.Dimensions);
             Turned(preview.transform, 0f);
             Assert.Same(level.invalidMaterial, indicator.GetComponent<Renderer>().material);
-            Press(KeyCode.R);
+            Press(KeyCode.R, Frame);
 
             level.money.Set("_value", 99);
-            Press(KeyCode.Mouse0);
+            Press(KeyCode.Mouse0, Frame);
             Assert.Same(preview, level.interactableConstruction.InteractableBeingBuilt);
             Assert.Equal(99, level.money.value);
 
             level.money.Set("_value", 1000);
-            Press(KeyCode.Mouse0);
+            Press(KeyCode.Mouse0, Frame);
             Assert.Equal(900, level.money.value);
             Assert.Null(level.interactableConstruction.InteractableBeingBuilt);
             Assert.Same(pivot.transform, preview.transform.parent);
@@ -190,7 +190,7 @@ namespace Tests
             Engine.Step(Frame);
             Assert.True(indicator.activeSelf);
             Assert.Same(level.invalidMaterial, indicator.GetComponent<Renderer>().material);
-            Press(KeyCode.Mouse1);
+            Press(KeyCode.Mouse1, Frame);
             Assert.True(second == null);
             Assert.Null(level.interactableConstruction.InteractableBeingBuilt);
             Assert.False(indicator.activeSelf);
@@ -202,11 +202,11 @@ namespace Tests
         {
             Load();
             Assert.Equal((false, false), Tools());
-            Press(KeyCode.B);
+            Press(KeyCode.B, Frame);
             Assert.Equal((true, false), Tools());
-            Press(KeyCode.M);
+            Press(KeyCode.M, Frame);
             Assert.Equal((false, true), Tools());
-            Press(KeyCode.N);
+            Press(KeyCode.N, Frame);
             Assert.Equal((false, false), Tools());
 
             // Keys of one frame apply in key-code order, so M beats B.
@@ -230,8 +230,8 @@ namespace Tests
         public void UiPanelAndNewerContextsTakeTheClickFromTheWallTool()
         {
             Load();
-            Press(KeyCode.B);
-            Press(KeyCode.R);
+            Press(KeyCode.B, Frame);
+            Press(KeyCode.R, Frame);
             Tile tile = T(5, 5);
 
             level.eventSystem.PointAt(level.ui);
@@ -256,9 +256,9 @@ namespace Tests
             // R moved to F: R no longer toggles the mode, F does (the tool still sees R).
             Renderer box = level.selectionBox.GetComponent<MeshRenderer>();
             Assert.True(level.wallConstruction.inputContext.RebindKey(KeyCode.R, KeyCode.F));
-            Press(KeyCode.R);
+            Press(KeyCode.R, Frame);
             Assert.Equal(Color.red, box.material.color);
-            Press(KeyCode.F);
+            Press(KeyCode.F, Frame);
             Assert.Equal(Color.blue, box.material.color);
         }
 
@@ -418,7 +418,7 @@ namespace Tests
             foreach (int row in new[] { 0, 1, 2 })
                 T(row, 5).ForceNewType(TileType.Room);
             level.vendingMachine.GetComponent<Interactable>().Dimensions = new[] { 0, 0, 0, 1 };
-            Press(KeyCode.M);
+            Press(KeyCode.M, Frame);
             level.interactableConstruction.SetObjectBeingPlaced(level.vendingMachine);
             GameObject indicator = level.placementIndicator;
             Func<bool> valid = () => indicator.GetComponent<Renderer>().material == level.validMaterial;
@@ -432,21 +432,21 @@ namespace Tests
             Assert.False(valid());      // one row down is outside the grid
             Near(new Vector3(5.5f, 0f, 0f), indicator.transform.position);
 
-            Press(KeyCode.T);           // turned right: the footprint reaches left, onto a wall
+            Press(KeyCode.T, Frame);           // turned right: the footprint reaches left, onto a wall
             Assert.False(valid());
             Near(new Vector3(5f, 0f, 0.5f), indicator.transform.position);
             Near(new Vector3(2f, 1f, 1f), indicator.transform.localScale);
-            Press(KeyCode.R);
-            Press(KeyCode.R);           // turned left: it reaches right, onto a wall
+            Press(KeyCode.R, Frame);
+            Press(KeyCode.R, Frame);           // turned left: it reaches right, onto a wall
             Assert.False(valid());
             Near(new Vector3(6f, 0f, 0.5f), indicator.transform.position);
-            Press(KeyCode.R);           // half a turn from the start: it reaches up, along the corridor
+            Press(KeyCode.R, Frame);           // half a turn from the start: it reaches up, along the corridor
             Assert.True(valid());
             Near(new Vector3(5.5f, 0f, 1f), indicator.transform.position);
             Near(new Vector3(5.5f, 0.5f, 1.5f), anchor.transform.position);
             Turned(level.interactableConstruction.InteractableBeingBuilt.transform, 180f);
 
-            Press(KeyCode.Mouse0);
+            Press(KeyCode.Mouse0, Frame);
             Assert.True(T(0, 5).IsOccupied && T(1, 5).IsOccupied);
             Assert.False(T(0, 6).IsOccupied);
             Assert.Equal(900, level.money.value);
@@ -497,8 +497,10 @@ namespace Tests
 
         // --- Helpers
 
-        /// <summary>Loads the level and lets the camera's opening zoom settle, so screen points stay put.</summary>
-        /// <summary>The level with a bare room: its machines, visitors and handyman removed.</summary>
+        /// <summary>
+        /// The level with a bare room (its machines, visitors and handyman removed), past the
+        /// camera's opening zoom, so screen points stay put.
+        /// </summary>
         private void Load()
         {
             level = Level.Load();
@@ -515,15 +517,6 @@ namespace Tests
         private void Point(Tile tile)
         {
             Input.mousePosition = level.mainCamera.WorldToScreenPoint(tile.transform.position);
-        }
-
-        /// <summary>Holds a key for one frame and releases it in the next.</summary>
-        private static void Press(KeyCode key)
-        {
-            Input.Hold(key);
-            Engine.Step(Frame);
-            Input.Release(key);
-            Engine.Step(Frame);
         }
 
         /// <summary>Mouse0 down on from, one drag frame over to, released there.</summary>
@@ -612,11 +605,6 @@ namespace Tests
         private static void Turned(Transform transform, float yaw)
         {
             Assert.True(Quaternion.Angle(Quaternion.Euler(0f, yaw, 0f), transform.rotation) < 0.1f, $"yaw {transform.eulerAngles.y}");
-        }
-
-        private static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-        {
-            Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
         }
     }
 }

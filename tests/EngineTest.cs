@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using Selmelix.Interactables;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +27,26 @@ namespace Tests
         {
             for (float t = 0f; t < seconds; t += frameTime)
                 Engine.Step(frameTime);
+        }
+
+        /// <summary>Holds a key for one frame and releases it in the next.</summary>
+        protected static void Press(KeyCode key, float frameTime = 1f / 30f)
+        {
+            Input.Hold(key);
+            Engine.Step(frameTime);
+            Input.Release(key);
+            Engine.Step(frameTime);
+        }
+
+        /// <summary>A machine of the scene by its prefab's name.</summary>
+        protected static Interactable Placed(string name)
+        {
+            return Interactable.s_Interactables.First(m => m.name == name + "(Clone)");
+        }
+
+        protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
+        {
+            Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Tests
             visitor.transform.position += new Vector3(2f, 0f, 1f);
             Engine.Step(Frame);
             Vector3 expected = level.mainCamera.WorldToScreenPoint(visitor.transform.position + Vector3.up) + ViewOffset;
-            Near(expected, selection.selectedVisitorView.transform.position);
+            Near(expected, selection.selectedVisitorView.transform.position, 0.01f);
             Assert.NotEqual(shown, expected);
         }
 
@@ -79,7 +79,7 @@ namespace Tests
             Level level = Level.Load();
             SelectionHandling selection = level.selection;
             Engine.Step(Frame);
-            Interactable vending = Machine("VendingMachine"), entrance = Machine("Entrance");
+            Interactable vending = Placed("VendingMachine"), entrance = Placed("Entrance");
 
             ClickOn(level, vending);
             Assert.Same(vending, selection.selectedInteractable);
@@ -89,9 +89,9 @@ namespace Tests
             Assert.Equal(("VendingMachine", "Perfect", "Powered"), BuildingTexts(selection));
             Assert.Equal((Color.green, Color.green), (selection.buildableBrokenText.color, selection.buildablePowerText.color));
             Near(level.mainCamera.WorldToScreenPoint(vending.transform.position + Vector3.up) + ViewOffset,
-                selection.selectedInteractableView.transform.position);
+                selection.selectedInteractableView.transform.position, 0.01f);
 
-            Machine("GeneratorCoil").Break();
+            Placed("GeneratorCoil").Break();
             vending.Break();
             Engine.Step(Frame);
             Assert.Equal(("VendingMachine", "Needs Repair", "Not Powered"), BuildingTexts(selection));
@@ -120,7 +120,7 @@ namespace Tests
             Level level = Level.Load();
             SelectionHandling selection = level.selection;
             Engine.Step(Frame);
-            Interactable vending = Machine("VendingMachine");
+            Interactable vending = Placed("VendingMachine");
             ClickOn(level, vending);
             int money = level.money.value;
 
@@ -140,7 +140,7 @@ namespace Tests
         {
             Level level = Level.Load();
             Engine.Step(Frame);
-            Interactable vending = Machine("VendingMachine"), bed = Machine("Bed");
+            Interactable vending = Placed("VendingMachine"), bed = Placed("Bed");
             ClickOn(level, vending);
             ClickOn(level, bed);
             int money = level.money.value;
@@ -334,7 +334,7 @@ namespace Tests
             Assert.True(level.flyCamera.enabled);
             Assert.False(level.mainCamera.enabled);
             Assert.Same(level.flyCamera, Camera.current);
-            Near(level.mainCamera.transform.position, level.flyCamera.transform.position);
+            Near(level.mainCamera.transform.position, level.flyCamera.transform.position, 0.01f);
             Assert.True(Quaternion.Angle(level.mainCamera.transform.rotation, level.flyCamera.transform.rotation) < 0.1f);
             Assert.False(level.ui.activeSelf);
 
@@ -429,10 +429,10 @@ namespace Tests
 
             ClickUI(level, level.menuButton.gameObject);
             Run(1f);
-            Near(closed + new Vector3(640f, 0f, 0f), pop.transform.localPosition);
+            Near(closed + new Vector3(640f, 0f, 0f), pop.transform.localPosition, 0.01f);
             ClickUI(level, level.menuButton.gameObject);
             Run(1f);
-            Near(closed, pop.transform.localPosition);
+            Near(closed, pop.transform.localPosition, 0.01f);
 
             GameObject empty = Create("EmptyMenu", null, typeof(MenuPop), typeof(Scalable));
             empty.GetComponent<Scalable>().menuPop = empty.GetComponent<MenuPop>();
@@ -508,10 +508,10 @@ namespace Tests
             go.SetActive(true);
 
             Engine.Step(0.5f);
-            Near(new Vector3(1f, 1f, 3f), go.transform.localPosition);
+            Near(new Vector3(1f, 1f, 3f), go.transform.localPosition, 0.01f);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 45f, 0f), go.transform.localRotation) < 0.1f);
             Engine.Step(0.5f);
-            Near(new Vector3(1f, -1f, 3f), go.transform.localPosition);
+            Near(new Vector3(1f, -1f, 3f), go.transform.localPosition, 0.01f);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), go.transform.localRotation) < 0.1f);
         }
 
@@ -521,14 +521,6 @@ namespace Tests
         {
             while (Time.time < time)
                 Engine.Step(frameTime);
-        }
-
-        private static void Press(KeyCode key)
-        {
-            Input.Hold(key);
-            Engine.Step(Frame);
-            Input.Release(key);
-            Engine.Step(Frame);
         }
 
         private static void LeftClick(Vector3 screenPoint)
@@ -552,11 +544,6 @@ namespace Tests
         private static (string, string, string) BuildingTexts(SelectionHandling s)
         {
             return (s.buildableNameText.text, s.buildableBrokenText.text, s.buildablePowerText.text);
-        }
-
-        private static Interactable Machine(string name)
-        {
-            return Interactable.s_Interactables.First(m => m.name == name + "(Clone)");
         }
 
         private static BuildableReferences Entry(Level level, int i)
@@ -601,11 +588,6 @@ namespace Tests
         {
             float angle = Quaternion.Angle(Quaternion.Euler(0f, y, 0f), entrance.rotatingObject.transform.localRotation);
             Assert.True(angle < 0.5f, $"door {angle} degrees from {y}");
-        }
-
-        private static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"expected {expected}, got {actual}");
         }
     }
 }
