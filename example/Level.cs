@@ -5,6 +5,8 @@ using Selmelix.Actors;
 using Selmelix.AI;
 using Selmelix.AI.StateMachines;
 using Selmelix.Construction;
+using Selmelix.Events;
+using Selmelix.Fx;
 using Selmelix.Grid;
 using Selmelix.Input;
 using Selmelix.Interactables;
@@ -74,6 +76,7 @@ namespace Example
         public Camera flyCamera;
         public TimeManager timeManager;
         public SceneLoader sceneLoader;
+        public FloatVariable barValue;
 
         /// <summary>Builds and activates the level.</summary>
         public static Level Load()
@@ -147,6 +150,7 @@ namespace Example
             GameObject popup = Create(name + "Popup", prefabs.transform);
             Create("Amount", popup.transform, typeof(Text));
             return Asset<CurrencyVariable>(name).Set("_value", value).Set("startValue", value)
+                .Set("valueChangeEvent", Asset<GameEvent>(name + " Changed")).Set("valueZeroEvent", Asset<GameEvent>(name + " Zero"))
                 .Set("positiveColorValue", Color.green).Set("negativeColorValue", Color.red)
                 .Set("particleOnChange", popup);
         }
@@ -164,8 +168,10 @@ namespace Example
             go.GetComponent<RegisterBuildable>().Set("_set", buildables);
 
             Interactable machine = go.GetComponent<Interactable>();
-            GameObject powerIcon = Create("PowerIcon", go.transform);
-            GameObject repairIcon = Create("RepairIcon", go.transform);
+            GameObject powerIcon = Create("PowerIcon", go.transform, typeof(Hovering)).At(0f, 2.5f, 0f);
+            GameObject repairIcon = Create("RepairIcon", go.transform, typeof(Hovering)).At(0f, 2.5f, 0f);
+            foreach (Hovering hovering in new[] { powerIcon.GetComponent<Hovering>(), repairIcon.GetComponent<Hovering>() })
+                hovering.Set("verticalMovementSpeed", Float(2f)).Set("verticalAmount", Float(0.25f)).Set("rotationMovementSpeed", Float(90f));
             powerIcon.SetActive(false);
             repairIcon.SetActive(false);
 
@@ -200,6 +206,7 @@ namespace Example
             entrance = MachinePrefab("Entrance", entrances, 200, 0, false, new[] { 0, 0, 0, 0 }).Set("_canBeBroken", false).gameObject;
             Entrance door = entrance.AddComponent<Entrance>().Set("timeToRotate", 1f).Set("timeToStartClose", 2f);
             door.rotatingObject = Create("Door", entrance.transform);
+            door.rotatingObject.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
             staffEntrance = MachinePrefab("StaffEntrance", entrances, 250, 0, false, new[] { 0, 0, 0, 0 }).Set("_canBeBroken", false).gameObject;
 
             altar = MachinePrefab("Altar", altars, 300, 0, false, new[] { 0, 0, 0, 0 })
@@ -319,7 +326,14 @@ namespace Example
         private void CreateManagers()
         {
             managers = Create("Managers", null, typeof(InputHandler), typeof(ConstructionManager),
-                typeof(WallConstruction), typeof(InteractableConstruction));
+                typeof(WallConstruction), typeof(InteractableConstruction), typeof(VisitorSpawner));
+            managers.GetComponent<VisitorSpawner>().Set("rating", rating).Set("entrances", entrances).Set("visitorPrefab", visitorPrefab)
+                .Set("ratingStuff", new[]
+                {
+                    new RatingStuff { ratingValue = 0f, spawnInterval = 15f },
+                    new RatingStuff { ratingValue = 50f, spawnInterval = 10f },
+                    new RatingStuff { ratingValue = 150f, spawnInterval = 6f },
+                });
             managers.GetComponent<InputHandler>().Set("activeContexts", new[] { uiContexts, worldContexts });
 
             construction = managers.GetComponent<ConstructionManager>()
@@ -366,6 +380,26 @@ namespace Example
             CreateBuildMenu();
             CreateProgression();
             CreateGameControls();
+            CreateBar();
+        }
+
+        /// <summary>A bar that follows a variable: a filled image running through a gradient, and a slider.</summary>
+        private void CreateBar()
+        {
+            barValue = Asset<FloatVariable>("Bar Value").Set("_value", 50f);
+            GameObject bar = Create("Bar", ui.transform, typeof(Image), typeof(ImageFillSetter), typeof(ColorChangeOverTime));
+            ImageFillSetter fill = bar.GetComponent<ImageFillSetter>();
+            fill.Image = bar.GetComponent<Image>();
+            fill.Variable = new FloatReference { UseConstant = false, Variable = barValue };
+            fill.Min = Float(0f);
+            fill.Max = Float(100f);
+            ColorChangeOverTime colors = bar.GetComponent<ColorChangeOverTime>();
+            colors.image = fill.Image;
+            colors.fadingColor.colorKeys = new[] { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.red, 1f) };
+            colors.switchFrequency = 2f;
+            SliderSetter slider = Create("BarSlider", ui.transform, typeof(Slider), typeof(SliderSetter)).GetComponent<SliderSetter>();
+            slider.Slider = slider.GetComponent<Slider>();
+            slider.Variable = barValue;
         }
 
         private Button UIButton(string name, Transform parent, params UnityAction[] onClick)

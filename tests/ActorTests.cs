@@ -222,6 +222,36 @@ namespace Tests
         }
 
         [Fact]
+        public void VisitorsArriveThroughAPlacedEntranceAtTheIntervalOfTheRatingsRow()
+        {
+            Level level = Load();
+            Object.DestroyImmediate(Placed("Entrance").gameObject);
+            foreach (Visitor visitor in Visitors(level))
+                Object.DestroyImmediate(visitor.gameObject);
+            Run(16f, 0.1f);
+            Assert.Empty(level.visitors.Items);
+
+            Interactable entrance = level.Place(level.entrance, 3, 5);
+            Transform door = entrance.GetComponent<Entrance>().rotatingObject.transform;
+            Engine.Step(0.1f);
+            Assert.Equal(entrance.transform.position, Visitors(level).Single().transform.position);
+            Assert.True(door.localRotation.eulerAngles.y < 179f);
+            Run(0.2f, 0.1f);
+            Assert.Same(level.grid.GetTile(new Vector2Int(3, 5)).transform, Visitors(level)[0].Get("_spawnLocation"));
+
+            Run(14.6f, 0.1f);
+            Assert.Single(level.visitors.Items);
+            Run(0.2f, 0.1f);
+            Assert.Equal(2, level.visitors.Items.Count);
+
+            level.rating.Set("_value", 50);
+            Run(9.8f, 0.1f);
+            Assert.Equal(2, level.visitors.Items.Count);
+            Run(0.2f, 0.1f);
+            Assert.Equal(3, level.visitors.Items.Count);
+        }
+
+        [Fact]
         public void AtZeroHealthAVisitorDies()
         {
             Tutorial.death = false;
