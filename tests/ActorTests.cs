@@ -480,6 +480,16 @@ namespace Tests
             Assert.True(generator.m_explosion.gameObject.activeSelf);
             Assert.Equal(generator.Range, (float)generator.m_explosion.Get("radius"));
             Assert.Equal(coil.transform.position + Vector3.up, GameObject.Find("ExplosionFx(Clone)").transform.position);
+
+            // A later blast hurts the visitors in range again.
+            Visitor visitor = Visitors(level)[0];
+            visitor.health.Set("_tickRate", Int(0));
+            SetStat(visitor.health, 100);
+            coil.Repair();
+            coil.Set("_breakChance", 1f);
+            Run(10f, 0.1f);
+            Assert.True(coil.isBroken);
+            Assert.Equal(70, visitor.health.currentValue);
         }
 
 
@@ -523,6 +533,15 @@ namespace Tests
             near = Stats(v[0]);
             Run(1.5f);
             Assert.Equal(Minus(Stats(v[1]), far), Minus(Stats(v[0]), near));
+
+            // Enabled again, it hurts only those then in its radius.
+            explosion.transform.position = v[1].transform.position;
+            near = Stats(v[0]);
+            far = Stats(v[1]);
+            explosion.gameObject.SetActive(false);
+            explosion.gameObject.SetActive(true);
+            Assert.Equal(near, Stats(v[0]));
+            Assert.Equal(new[] { -30, -10, 0, 0 }, Minus(Stats(v[1]), far));
         }
 
 
@@ -548,10 +567,12 @@ namespace Tests
             Assert.Same(eat, best);
             Assert.Equal(Unavailable, pray.CalculateTaskWeight(weights));
 
-            // One broken vending machine blocks eating, though the other one works.
-            Interactable spare = level.Place(level.vendingMachine, 7, 3);
+            // One broken vending machine leaves eating to the other; both broken block it.
+            Interactable vending = Placed("VendingMachine"), spare = level.Place(level.vendingMachine, 7, 3);
             Engine.Step(Frame);
             spare.Break();
+            Assert.Equal(109f, eat.CalculateTaskWeight(weights), 3);
+            vending.Break();
             Assert.Equal(Unavailable, eat.CalculateTaskWeight(weights));
             Assert.Equal(34f, needs.GetTask(out best, weights), 3);
             Assert.Same(sleep, best);
@@ -619,6 +640,34 @@ namespace Tests
             // An unusable machine scores -10000 but is still handed out when it is the only one.
             far.Break();
             Assert.Same(far, Of(far).GetInteractable(at, 1f, -5f));
+        }
+
+        [Fact]
+        public void AMachineDropsAQueueHeadThatIsGoneOrTurnedAwaySoTheNextIsServed()
+        {
+            Level level = Load();
+            Freeze(level);
+            Visitor[] v = Visitors(level);
+            Interactable vending = Placed("VendingMachine");
+            ActorQueue queue = (ActorQueue)vending.Get("queue");
+            foreach (Visitor visitor in v)
+            {
+                vending.GetPositionInQueue();
+                vending.EnterQueue(visitor);
+                visitor.Set("_hasArrived", true);
+            }
+
+            Object.DestroyImmediate(v[0].gameObject);
+            Engine.Step(Frame);
+            Assert.Same(v[1], queue.Head);
+            Assert.Equal(2, queue.cnt);
+            Assert.Equal(vending.interactionAnchor, Destination(v[1]));
+
+            vending.IsPlaced = false;
+            vending.BindActor(v[1]);
+            Assert.False(vending.Interact(v[1]));
+            Assert.Same(v[2], queue.Head);
+            Assert.Equal(1, queue.cnt);
         }
 
         [Fact]

@@ -42,16 +42,16 @@ namespace Selmelix.AI
 
         public bool CanBeOperated()
         {
-            // A single interactable in the set that cannot operate blocks the whole task.
+            // One interactable in the set that can operate is enough.
             foreach (var interactable in set.Items)
             {
-                if (!interactable.CanOperate)
+                if (interactable.CanOperate)
                 {
-                    return false;
+                    return true;
                 }
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ namespace Selmelix.Actors
 
         protected override void OnEnable()
         {
+            visitors.Clear();
             Collider[] colliders = Physics.OverlapSphere(transform.position, radius);
 
             foreach (Collider col in colliders)

@@ -179,6 +179,7 @@ namespace Selmelix.Interactables
                 // Blast radius matches the power range.
                 m_explosion.SetRadius(m_range);
                 Instantiate(explosionPrefab, transform.position + Vector3.up, Quaternion.identity);
+                m_explosion.gameObject.SetActive(false);
                 m_explosion.gameObject.SetActive(true);
             }
         }

@@ -341,8 +341,9 @@ namespace Selmelix.Interactables
                 if (visitor)
                 {
                     // Only visitors are refused when the machine cannot operate; staff must still
-                    // be able to use a broken or unpowered machine to repair it.
-                    if (!CanOperate) { return false; }
+                    // be able to use a broken or unpowered machine to repair it. The refused head
+                    // leaves the queue, so the next in line is served.
+                    if (!CanOperate) { DropHead(); return false; }
                     _actorOnWay = null;
                     _user = actor;
                     _interactionTime = 0;
@@ -513,13 +514,21 @@ namespace Selmelix.Interactables
         public void GetActorFromQueue()
         {
             Actor a = queue.Head;
-            if (a == null) { return; }
+            // A head that is gone is dropped, so the next in line is served.
+            if (a == null) { DropHead(); return; }
             // The head is released only once it has reached the anchor; until then it stays at the
             // head.
             if (a.HasArrivedAtTask())
             {
                 a.ReleaseFromQueue();
             }
+        }
+
+        /// <summary> Removes the head from the queue with its slot, as a completed use does. </summary>
+        private void DropHead()
+        {
+            queue.Pop();
+            queue.cnt--;
         }
 
         #region DEBUG
