@@ -64,11 +64,11 @@ public class Cheating : MonoBehaviour
     /// </summary>
     public void UnlockAllBuildables()
     {
-        // The activation wraps UnlockAll in the order shown, so the parent panel ends up inactive
-        // even if it was visible before.
+        // The parent panel is activated for UnlockAll and then ends as it was before.
+        bool wasActive = buildModeList.transform.parent.gameObject.activeSelf;
         buildModeList.transform.parent.gameObject.SetActive(true); //Need to activate the gameObject before unlocking all elements, otherwise, it would cause exceptions
         buildModeList.UnlockAll();
-        buildModeList.transform.parent.gameObject.SetActive(false);
+        buildModeList.transform.parent.gameObject.SetActive(wasActive);
     }
 
     /// <summary>

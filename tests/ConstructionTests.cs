@@ -184,8 +184,13 @@ namespace Tests
             Assert.False(indicator.activeSelf);
             Assert.False(anchor.activeSelf);
 
+            // A new preview over the placed machine is worked out afresh: invalid, so a click places nothing.
             level.interactableConstruction.SetObjectBeingPlaced(level.vendingMachine);
             GameObject second = level.interactableConstruction.InteractableBeingBuilt;
+            Engine.Step(Frame);
+            Assert.Same(level.invalidMaterial, indicator.GetComponent<Renderer>().material);
+            Press(KeyCode.Mouse0, Frame);
+            Assert.Equal(900, level.money.value);
             Point(T(7, 7));             // its footprint overlaps the placed machine
             Engine.Step(Frame);
             Assert.True(indicator.activeSelf);

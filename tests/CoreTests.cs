@@ -43,6 +43,7 @@ namespace Tests
             foreach (Tile tile in grid.Tiles)
             {
                 Assert.Same(tile, grid.GetTileIndexFromWorldPosition(tile.transform.position));
+                Assert.Same(tile, grid.GetTileIndexFromWorldPosition(tile.transform.position - new Vector3(0.4f, 0f, 0.4f)));
                 Assert.Equal(tile.transform.position, grid.GetLocalPositionFromTileIndex(tile.GridPosition));
             }
             Assert.Null(grid.GetTileIndexFromWorldPosition(new Vector3(-3f, 0f, 2f)));

@@ -290,9 +290,12 @@ namespace Tests
             Assert.True(level.tutorial.t.activeSelf);
             Assert.StartsWith("Visitors give you positive rating", level.tutorialText.text);
 
-            RunTo(1.95f);
+            // A newer message stays its full time after the older one's is over.
+            RunTo(1f);
+            level.tutorial.ShowText(0);
+            RunTo(2.95f);
             Assert.True(level.tutorial.t.activeSelf);
-            RunTo(2.1f);
+            RunTo(3.1f);
             Assert.False(level.tutorial.t.activeSelf);
         }
 
@@ -346,8 +349,7 @@ namespace Tests
 
             Press(KeyCode.F4);
             Assert.All(Enumerable.Range(0, 6), i => Assert.False(Entry(level, i).lockedOverlay.activeSelf));
-            // Intended: the cheat leaves the build menu's parent inactive.
-            Assert.False(level.buildList.transform.parent.gameObject.activeSelf);
+            Assert.True(level.buildList.transform.parent.gameObject.activeSelf);
         }
 
         // --- 17. Escape

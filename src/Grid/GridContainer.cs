@@ -122,8 +122,8 @@ namespace Selmelix.Grid
             position += IsGridCentered ? new Vector3(m_columns - 1, 0, m_rows - 1) / 2 :
                 new Vector3(1, 0, 1) * -0.5f;
 
-            // The int cast truncates toward zero, so a value of -0.9 still maps to index 0.
-            Vector2Int index = new Vector2Int((int)(position.z), (int)(position.x));
+            // Rounds to the nearest index, so every point inside a tile gives that tile.
+            Vector2Int index = new Vector2Int(Mathf.RoundToInt(position.z), Mathf.RoundToInt(position.x));
 
             if (IsWithinGridBounds(index))
             {

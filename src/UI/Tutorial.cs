@@ -44,6 +44,7 @@ namespace Selmelix.UI
       t.SetActive(true);
       // An index past the list throws after the pop-up is already shown.
       textField.text = popUpMessages[index];
+      StopAllCoroutines();
       StartCoroutine(DisableAfterSeconds());
     }
 

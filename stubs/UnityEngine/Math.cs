@@ -516,6 +516,7 @@ namespace UnityEngine
         }
 
         public static float Floor(float f) => (float)Math.Floor(f);
+        public static int RoundToInt(float f) => (int)Math.Round(f);
 
     }
 
