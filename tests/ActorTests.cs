@@ -651,8 +651,10 @@ namespace Tests
             Interactable vending = Placed("VendingMachine");
             ActorQueue queue = (ActorQueue)vending.Get("queue");
             foreach (Visitor visitor in v)
-            {
                 vending.GetPositionInQueue();
+            Engine.Step(Frame);
+            foreach (Visitor visitor in v)
+            {
                 vending.EnterQueue(visitor);
                 visitor.Set("_hasArrived", true);
             }

@@ -515,7 +515,8 @@ namespace Selmelix.Interactables
         {
             Actor a = queue.Head;
             // A head that is gone is dropped, so the next in line is served.
-            if (a == null) { DropHead(); return; }
+            if (a == null && queue.Count > 0) { DropHead(); }
+            if (a == null) { return; }
             // The head is released only once it has reached the anchor; until then it stays at the
             // head.
             if (a.HasArrivedAtTask())
