@@ -213,9 +213,14 @@ namespace Tests
             Visitor visitor = Visitors(level)[0];
             Freeze(level, visitor);
             Vector3 home = visitor.transform.position;
+            Interactable vending = Placed("VendingMachine");
+            ActorQueue queue = (ActorQueue)vending.Get("queue");
+            vending.EnterQueue(Visitors(level)[1]);
+            vending.EnterQueue(visitor);
             SetStat(visitor.time, 1);
 
             RunUntil(() => State(visitor) == "Leave", 1.5f, 0.1f);
+            queue.Pop();                // the queue moves up while it leaves
             Assert.Equal(home, Destination(visitor));
             RunUntil(() => !visitor, 8f, 0.1f);
             Assert.Equal(2, level.visitors.Items.Count);

@@ -137,6 +137,13 @@ namespace Tests
             Assert.False(machine.enabled);
             Assert.False(preview.GetComponent<BoxCollider>().enabled);
             Assert.False(preview.GetComponent<RegisterBuildable>().enabled);
+            var console = Console.Out;
+            var log = new System.IO.StringWriter();
+            Console.SetOut(log);
+            Input.mousePosition = new Vector3(-500f, -500f, 0f);    // off the grid, no tile yet
+            Engine.Step(Frame);
+            Console.SetOut(console);
+            Assert.DoesNotContain("Exception", log.ToString());
 
             // Left 1 and up 1 from (8,8) reach the wall row 9.
             Tile pivot = T(8, 8);

@@ -342,6 +342,9 @@ namespace Selmelix.Actors
         /// </summary>
         public void SetDestination(Vector3 position)
         {
+            if (_goingHome)
+                return;
+
             _hasArrived = false;
             _animator.SetBool("HasArrived", _hasArrived);
             _currentDestination = null;

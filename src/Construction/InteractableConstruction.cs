@@ -332,7 +332,7 @@ namespace Selmelix.Construction
             // A fresh instance is made each time. The prefab itself is never moved or disabled.
             InteractableBeingBuilt = Instantiate(go);
             SetEnableAllComponents(false);
-            m_isDirty = true;
+            m_isDirty = m_lastSelectedTile != null;
         }
 
         public void RotateObjectBeingPlaced(float degrees)
