@@ -142,6 +142,10 @@ namespace Tests
             visitor.Idle();
             Assert.Equal("Pray", Goal());
             Assert.Same(altar, visitor.Get("_destinationInteractable"));
+
+            // Its machine gone before the walk, the lookup finds none: logged, not thrown.
+            Object.DestroyImmediate(altar.gameObject);
+            visitor.SetTaskAsDestination();
         }
 
         [Fact]
@@ -169,9 +173,12 @@ namespace Tests
             Assert.Same(visitor, queue.Head);
             Assert.True(visitor.InQueue);
 
-            // The machine releases its arrived head, which starts the interaction.
+            // The machine releases its arrived head, which starts the interaction; the visitor
+            // turns to it level, though it stands on a plinth.
+            vending.transform.position += Vector3.up;
             Engine.Step(Frame);
             Assert.Equal("Interact", State(visitor));
+            Near(Vector3.forward, visitor.transform.forward);
             Assert.False(visitor.InQueue);
             Assert.True(vending.inUse);
             Assert.Equal((20, 50, 1015, 0), Now());

@@ -96,16 +96,15 @@ namespace Selmelix.AI
             }
 
             
-            // Because totalWeight is included, the draw can land exactly on the total. No
-            // half-open band covers it, so the method can return null even when tasks are
-            // feasible. A total of zero also always gives null.
+            // Because totalWeight is included, the draw can land exactly on the total, past every
+            // half-open band; the last feasible task takes it, as it takes a total of zero.
             float randomNumber = Random.Range(0.0f, totalWeight);
             float costSoFar = 0.0f;
 
             for (int i = 0; i < feasableTasks.Count; i++)
             {
                 Task feasableTask = tasks[feasableTasks[i]];
-                if (randomNumber >= costSoFar && randomNumber < costSoFar + feasableTask.defaultWeight)
+                if (randomNumber >= costSoFar && randomNumber < costSoFar + feasableTask.defaultWeight || i == feasableTasks.Count - 1)
                 {
                     return feasableTask;
                 }

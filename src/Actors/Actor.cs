@@ -264,10 +264,10 @@ namespace Selmelix.Actors
 
                     Vector3 fromLine = transform.forward;
                     Vector3 toLine = (_destinationInteractable.transform.position - transform.position);
+                    toLine.y = 0;
 
-                    // Turns the actor to face the interactable, applied relative to its current
-                    // forward.
-                    transform.rotation *= Quaternion.FromToRotation(fromLine, toLine);
+                    // Turns the actor in world space to face the interactable, staying level.
+                    transform.rotation = Quaternion.FromToRotation(fromLine, toLine) * transform.rotation;
                 }
             }
 
@@ -278,15 +278,15 @@ namespace Selmelix.Actors
         }
 
         /// <summary>
-        /// Picks a goal only if none is bound yet. BindActor runs before the null check, so a null
-        /// goal throws before the error log is reached.
+        /// Picks a goal only if none is bound yet. A null goal is bound to nothing and logged.
         /// </summary>
         public void SetTaskAsDestination()
         {
             if (!_destinationInteractable)
             {
                 _destinationInteractable = currentTask.GetGoal(transform.position, distanceModifier, inUsePenalty);
-                _destinationInteractable.BindActor(this);
+                if (_destinationInteractable)
+                    _destinationInteractable.BindActor(this);
             }
             if (!_destinationInteractable)
             {

@@ -119,6 +119,7 @@ namespace Selmelix.Actors
                 actor.CompleteTask();
             }
             queue.Clear();
+            _tail = null;
             cnt = 0;
         }
     }

@@ -36,8 +36,8 @@ namespace Selmelix.Actors
         public void Init()
         {
             // Random.Range with int arguments excludes the maximum. With a start of 100 and
-            // offsets -10 and 10, the result falls in 90..109. It is not clamped to maxValue here.
-            _currentValue = _startValue + UnityEngine.Random.Range(_minStartOffset, _maxStartOffset);
+            // offsets -10 and 10, the sum falls in 90..109 and is then clamped to 0..maxValue.
+            _currentValue = Mathf.Clamp(_startValue + UnityEngine.Random.Range(_minStartOffset, _maxStartOffset), 0, maxValue);
         }
 
         public void Tick()

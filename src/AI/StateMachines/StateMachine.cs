@@ -71,11 +71,11 @@ namespace Selmelix.AI.StateMachines
             // throws an ambiguity exception.
             MethodInfo mi = targetType.GetMethod(functionName);
 
-            // This only logs. The Invoke below still runs on a null MethodInfo, so a missing
-            // method ends in a NullReferenceException.
+            // A missing method is logged and the condition is not met.
             if (mi == null)
             {
                 Debug.LogError("Condition.cs - The method " + functionName + " on " + targetType.Name + " does not exist!");
+                return false;
             }
 
             //Invoke Function, let function work with passed object
@@ -101,7 +101,7 @@ namespace Selmelix.AI.StateMachines
             if (mi == null)
             {
                 Debug.LogError("Condition.cs - The method " + functionName + " on " + targetType.Name + " does not exist!");
-
+                return false;
             }
 
             //Invoke Function, let function work with passed object
@@ -128,7 +128,7 @@ namespace Selmelix.AI.StateMachines
             if (mi == null)
             {
                 Debug.LogError("Condition.cs - The method " + functionName + " on " + targetType.Name + " does not exist!");
-
+                return false;
             }
 
             //Invoke Function, let function work with passed object
@@ -168,6 +168,7 @@ namespace Selmelix.AI.StateMachines
             if (mi == null)
             {
                 Debug.LogError("Condition.cs - The method " + functionName + " on " + targetType.Name + " does not exist!");
+                return false;
             }
 
             //Invoke Function, let function work with passed object
@@ -259,9 +260,10 @@ namespace Selmelix.AI.StateMachines
 
         public void Start()
         {
-			// This only warns. The indexing just below still throws on an empty array.
+			// An empty machine warns and does not start.
 			if (states.Length == 0) {
 				Debug.LogWarning("There is an empty statemachine!");
+				return;
 			}
             // The serialized current index is overwritten, so the machine always restarts from the
             // initial state.
@@ -276,6 +278,9 @@ namespace Selmelix.AI.StateMachines
         /// </summary>
         public void Update<T>(T target)
         {
+            if (states.Length == 0)
+                return;
+
             State currentState = states[currentStateIndex];
             Transition triggeredTransition = null;
 
