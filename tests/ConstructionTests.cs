@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using Selmelix.Actors;
+using Selmelix.Construction;
 using Selmelix.Grid;
 using Selmelix.Input;
 using Selmelix.Interactables;
@@ -95,6 +96,8 @@ namespace Tests
             Press(KeyCode.B, Frame);
             Renderer box = level.selectionBox.GetComponent<MeshRenderer>();
             Assert.Equal(Color.blue, box.material.color);
+            Input.mousePosition = new Vector3(-500f, -500f, 0f);    // off the grid: no drag starts
+            Assert.DoesNotContain("Exception", Logged(() => Press(KeyCode.Mouse0, Frame)));
 
             // Fill: rows 7-9, columns 4-8; only the free, buildable walls (9,4) and (9,6) flip.
             Drag(T(7, 4), T(9, 8), () => Assert.True(box.enabled));
@@ -137,13 +140,8 @@ namespace Tests
             Assert.False(machine.enabled);
             Assert.False(preview.GetComponent<BoxCollider>().enabled);
             Assert.False(preview.GetComponent<RegisterBuildable>().enabled);
-            var console = Console.Out;
-            var log = new System.IO.StringWriter();
-            Console.SetOut(log);
             Input.mousePosition = new Vector3(-500f, -500f, 0f);    // off the grid, no tile yet
-            Engine.Step(Frame);
-            Console.SetOut(console);
-            Assert.DoesNotContain("Exception", log.ToString());
+            Assert.DoesNotContain("Exception", Logged(() => Engine.Step(Frame)));
 
             // Left 1 and up 1 from (8,8) reach the wall row 9.
             Tile pivot = T(8, 8);
@@ -236,6 +234,11 @@ namespace Tests
             Assert.Equal((false, true), Tools());
             level.construction.SwitchModeToNone();
             Assert.Equal((false, false), Tools());
+
+            // Loaded with both tools enabled, the manager leaves only its mode's tool on.
+            level.wallConstruction.enabled = level.interactableConstruction.enabled = true;
+            GameObject copy = Object.Instantiate(level.construction.gameObject);
+            Assert.False(copy.GetComponent<WallConstruction>().enabled || copy.GetComponent<InteractableConstruction>().enabled);
         }
 
         [Fact]

@@ -65,6 +65,9 @@ namespace Tests
 
             next.ForceNewType(TileType.Wall);
             Assert.DoesNotContain(next, rooms.Items);
+            next.ForceNewType(TileType.Room);
+            next.ForceNewType(TileType.Void);
+            Assert.True(next.m_navMeshObstacle.enabled);
         }
 
         [Fact]

@@ -44,6 +44,17 @@ namespace Tests
             return Interactable.s_Interactables.First(m => m.name == name + "(Clone)");
         }
 
+        /// <summary>What the console shows while the frames run.</summary>
+        protected static string Logged(Action frames)
+        {
+            var console = Console.Out;
+            var log = new System.IO.StringWriter();
+            Console.SetOut(log);
+            frames();
+            Console.SetOut(console);
+            return log.ToString();
+        }
+
         protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
         {
             Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");

@@ -44,9 +44,9 @@ namespace Selmelix.Construction
                 _interactableConstruction = GetComponent<InteractableConstruction>();
             }
 
-            // This is a no-op when the serialized mode already matches, so the enabled flags of
-            // the two siblings keep their inspector values until the mode actually changes.
-            SwitchModeTo(_mode);
+            // The serialized mode's flags are applied here, whatever the inspector left enabled.
+            _interactableConstruction.enabled = _mode == ConstructionModes.Interactable;
+            _wallConstruction.enabled = _mode == ConstructionModes.Wall;
             
             // The context is created in Awake because OnEnable, which runs after Awake, activates
             // it.

@@ -98,6 +98,8 @@ namespace Selmelix.Construction
         private void OnMouseDown()
         {
             _startTile = PlayerCursor.MouseToTile();
+            // Off the grid, no drag starts.
+            if (!_startTile) return;
 
             // The box starts offset by HALF_TILE in x and z from the pressed tile's position;
             // OnMouseDrag repositions it.
@@ -110,7 +112,8 @@ namespace Selmelix.Construction
 
         private void OnMouseUp()
         {
-            // A release before any drag frame has set _endTile changes nothing.
+            // A release before any drag frame has set _endTile changes no tile, but still ends the
+            // drag.
             if (_isDragging && _endTile && _startTile)
             {
                 Vector2Int start = _startTile.GridPosition;
@@ -161,9 +164,9 @@ namespace Selmelix.Construction
 
                 // Plays once per release, whether or not any tile changed.
                 AudioSource.PlayClipAtPoint(mineClip, _selectionBox.transform.position);
-
-                EndDrag();
             }
+
+            EndDrag();
         }
 
         private void OnMouseDrag()

@@ -123,8 +123,8 @@ namespace Selmelix.Grid
             if (m_type == TileType.Void)
             {
                 m_container.SetActive(false);
-                // Only carving is switched on here, and the obstacle's enabled flag is left as it
-                // was.
+                // The obstacle is enabled and carves, so agents keep off the void.
+                m_navMeshObstacle.enabled = true;
                 m_navMeshObstacle.carving = true;
             }
             else if (m_type == TileType.Room)

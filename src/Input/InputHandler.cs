@@ -8,8 +8,8 @@ namespace Selmelix.Input {
         [SerializeField] private ActiveContextsRuntimeSet[] activeContexts;
 
         private void Update () {
-            // The enum has duplicate values, so some keys may be polled more than once.
-            var names = System.Enum.GetValues (typeof (KeyCode));
+            // The enum has duplicate values; each key is polled once.
+            var names = System.Linq.Enumerable.ToArray (System.Linq.Enumerable.Distinct ((KeyCode[]) System.Enum.GetValues (typeof (KeyCode))));
 
             for (var i = 0; i < names.Length; i++) {
                 var key = (KeyCode) names.GetValue (i);
