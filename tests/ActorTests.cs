@@ -249,9 +249,14 @@ namespace Tests
             Assert.Equal(entrance.transform.position, Visitors(level).Single().transform.position);
             Assert.True(door.localRotation.eulerAngles.y < 179f);
             Run(0.2f, 0.1f);
+            // Opened again half way, the door swings on from where it is.
+            float angle = door.localRotation.eulerAngles.y;
+            entrance.GetComponent<Entrance>().OpenForVisitor();
+            Engine.Step(0.1f);
+            Assert.InRange(door.localRotation.eulerAngles.y, 0f, angle);
             Assert.Same(level.grid.GetTile(new Vector2Int(3, 5)).transform, Visitors(level)[0].Get("_spawnLocation"));
 
-            Run(14.6f, 0.1f);
+            Run(14.5f, 0.1f);
             Assert.Single(level.visitors.Items);
             Run(0.2f, 0.1f);
             Assert.Equal(2, level.visitors.Items.Count);
@@ -468,6 +473,13 @@ namespace Tests
             Engine.Step(Frame);
             Assert.False(disc.activeSelf);
             Assert.False(lines.enabled);
+
+            // Without a range disc it still links while selected.
+            coil.GetComponent<Generator>().Set("m_rangePrefabInstance", null);
+            level.selection.selectedObject = coil.gameObject;
+            level.selection.selectedInteractable = coil;
+            Assert.DoesNotContain("Exception", Logged(() => Engine.Step(Frame)));
+            Assert.True(lines.enabled);
         }
 
         [Fact]
@@ -479,8 +491,8 @@ namespace Tests
             Generator generator = coil.GetComponent<Generator>();
             // The roll at 0.1 s cannot break (chance 0) but raises the chance to 1 for 10.1 s.
             coil.Set("_breakChanceIncrease", 1f);
-            // Two powered machines and one generator in range: a chance of 2, so it explodes.
-            generator.Set("m_explosionChancePerPoweredObject", 1f);
+            // Two powered machines, the minimum, and one generator in range: a chance of 2, so it explodes.
+            generator.Set("m_explosionChancePerPoweredObject", 1f).Set("m_interactablesBeforeExplodable", 2);
 
             Run(9.9f, 0.1f);
             Assert.False(coil.isBroken);
@@ -497,6 +509,14 @@ namespace Tests
             Visitor visitor = Visitors(level)[0];
             visitor.health.Set("_tickRate", Int(0));
             SetStat(visitor.health, 100);
+            coil.Repair();
+            coil.Set("_breakChance", 1f);
+            Run(10f, 0.1f);
+            Assert.True(coil.isBroken);
+            Assert.Equal(70, visitor.health.currentValue);
+
+            // Fewer powered machines than the minimum: it breaks but never explodes.
+            generator.Set("m_interactablesBeforeExplodable", 3);
             coil.Repair();
             coil.Set("_breakChance", 1f);
             Run(10f, 0.1f);

@@ -104,6 +104,10 @@ namespace Tests
             Assert.Equal(20, money.value);
             Assert.Equal((2, 1), (changes, zeros));
             Assert.Equal(Color.green, GameObject.Find("Popup(Clone)").GetComponentInChildren<Text>().color);
+
+            // A change with no location shows no popup but still reports the empty balance.
+            money.ApplyChange(-20, Vector3.zero);
+            Assert.Equal((3, 2), (changes, zeros));
         }
 
         [Fact]

@@ -24,6 +24,8 @@ namespace Selmelix.Interactables
         public AudioClip rotatingClip;
 
         bool opened;
+        // The door's angle, shared by opening and closing so each goes on from where it is.
+        Vector3 rot = new Vector3(0f, 180f, 0f);
         Quaternion originRot;
         GameObject floor;
 
@@ -50,6 +52,8 @@ namespace Selmelix.Interactables
 
         public void OpenForVisitor()
         {
+            // A newer visitor's cycle replaces the running one.
+            StopAllCoroutines();
             StartCoroutine(OpenAndClose());
         }
 
@@ -76,10 +80,8 @@ namespace Selmelix.Interactables
 
         IEnumerator Opening()
         {
-            Vector3 rot = new Vector3(0f, 180f, 0f); ;
-
-            // Opening steps from 180 down to 0 at 180/timeToRotate degrees per second; a
-            // timeToRotate of 2 takes two seconds.
+            // Opening steps from the door's angle, 180 when closed, down to 0 at 180/timeToRotate
+            // degrees per second; a timeToRotate of 2 takes two seconds.
             while (rot.y > 0f)
             {
                 // The last step can overshoot below 0 and stays as it lands.
@@ -93,9 +95,7 @@ namespace Selmelix.Interactables
 
         IEnumerator Closing()
         {
-            Vector3 rot = new Vector3(0f, 0f, 0f); ;
-
-            // Always starts from 0, so closing jumps open first if the door was not fully open.
+            // Closing steps from the door's angle up to 180.
             while (rot.y < 180f)
             {
                 rot.y += 180f/timeToRotate*Time.deltaTime;

@@ -126,13 +126,13 @@ namespace Selmelix.Interactables
                 if (IsBroken)
                 {
                     lr.material = unpoweredMaterial;
-                    // Assumes the range instance exists whenever the generator is selected.
-                    m_rangePrefabInstance.GetComponent<Renderer>().material = rangeUnpoweredMaterial;
+                    // The range instance is optional, as in the placement check above.
+                    if (m_rangePrefabInstance) m_rangePrefabInstance.GetComponent<Renderer>().material = rangeUnpoweredMaterial;
                 }
                 else
                 {
                     lr.material = poweredMaterial;
-                    m_rangePrefabInstance.GetComponent<Renderer>().material = rangePoweredMaterial;
+                    if (m_rangePrefabInstance) m_rangePrefabInstance.GetComponent<Renderer>().material = rangePoweredMaterial;
                 }
 
                 // Cleared before counting, so stale lines never show.
@@ -217,8 +217,8 @@ namespace Selmelix.Interactables
             float explosion_chance = powered_objects * m_explosionChancePerPoweredObject / generator_objects;
 
 
-            //Threshold checking
-            if (explosion_chance > m_interactablesBeforeExplodable / m_explosionChancePerPoweredObject)
+            //Threshold checking: fewer powered objects than the minimum never explode
+            if (powered_objects < m_interactablesBeforeExplodable)
             {
                 explosion_chance = 0;
             }

@@ -90,6 +90,7 @@ namespace Selmelix.Interactables
 
             for (int i = 0; i < Items.Count; i++)
             {
+                if (!Items[i].CanOperate) { continue; }
                 int hash = Items[i].GetHashCode();
                 if (timeLastUsed.ContainsKey(hash))
                 {

@@ -181,9 +181,9 @@ namespace Selmelix.PlayerTask
             // coroutine.
             task.isCompleted = true;
             yield return new WaitForSeconds(secondsToTaskHide.value);
-            // The earlier null check does not cover this line, so a task without an element throws
-            // here.
-            task.taskElementGameobject.SetActive(false);
+            // A task without an element has nothing to hide.
+            if (task.taskElementGameobject)
+                task.taskElementGameobject.SetActive(false);
         }
     }
 }

@@ -89,13 +89,8 @@ namespace Selmelix.Variables
                 valueChangeEvent.Raise();
 
                 // Vector3.zero means "no world position", so no popup is spawned for this change.
-                if (location == Vector3.zero)
-                {
-                    return;
-                }
-
                 // spawn particle
-                if (particleOnChange)
+                if (particleOnChange && location != Vector3.zero)
                 {
                     // The popup appears two units above the location; the sign decides the colour
                     // and the text shows only the magnitude.
