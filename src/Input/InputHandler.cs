@@ -7,9 +7,11 @@ namespace Selmelix.Input {
     public class InputHandler : MonoBehaviour {
         [SerializeField] private ActiveContextsRuntimeSet[] activeContexts;
 
+        // The enum has duplicate values; each key is polled once. Found once, not every frame.
+        private static readonly KeyCode[] keyCodes = System.Linq.Enumerable.ToArray (System.Linq.Enumerable.Distinct ((KeyCode[]) System.Enum.GetValues (typeof (KeyCode))));
+
         private void Update () {
-            // The enum has duplicate values; each key is polled once.
-            var names = System.Linq.Enumerable.ToArray (System.Linq.Enumerable.Distinct ((KeyCode[]) System.Enum.GetValues (typeof (KeyCode))));
+            var names = keyCodes;
 
             for (var i = 0; i < names.Length; i++) {
                 var key = (KeyCode) names.GetValue (i);
