@@ -147,7 +147,7 @@ namespace Selmelix.Actors
 
             // The state machine and the agent only start after this delay, and Update does nothing
             // until then.
-            Invoke("DelayedStart", .1f); //prevents teleporting to centerpoint
+            Invoke("DelayedStart", startDelay); //prevents teleporting to centerpoint
                                          // Bug may occur also on Y-Axis.
         }
 
@@ -157,7 +157,7 @@ namespace Selmelix.Actors
         /// </summary>
         protected virtual void DelayedStart()
         {
-            Tile tile = FindObjectOfType<GridContainer>().GetComponent<GridContainer>().GetTileIndexFromWorldPosition(transform.position);
+            Tile tile = FindObjectOfType<GridContainer>().GetTileIndexFromWorldPosition(transform.position);
 
             if(tile)
             {
@@ -198,7 +198,7 @@ namespace Selmelix.Actors
         /// </summary>
         public IEnumerator VisualiseTaskProgression(float duration)
         {
-            visitorWorldCanvas.gameObject.SetActive(true);
+            visitorWorldCanvas.SetActive(true);
 
             float t = 0;
 
@@ -209,7 +209,7 @@ namespace Selmelix.Actors
                 yield return new WaitForEndOfFrame();
             }
 
-            visitorWorldCanvas.gameObject.SetActive(false);
+            visitorWorldCanvas.SetActive(false);
         }
 
         // Actor states

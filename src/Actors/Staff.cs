@@ -23,10 +23,8 @@ namespace Selmelix.Actors
 
         public override void Idle()
         {
-            Task task = null;
-
             // Assumes a goal exists for the returned task; a null goal throws at BindActor.
-            task = _needs.StaffTask();
+            Task task = _needs.StaffTask();
 
             if (task != null)
             {

@@ -141,10 +141,7 @@ namespace Selmelix.Construction
             
             interactionAnchorIndicator.SetActive(true);
 
-            // The anchor is read from the preview's Interactable component, which is already
-            // interactable, so the lookup repeats.
-            interactionAnchorIndicator.transform.position = InteractableBeingBuilt.GetComponent<Interactable>()
-                .interactionAnchor + Vector3.up * 0.5f; // Slightly offset upwards, so the indicator does not intersect with the machine faces
+            interactionAnchorIndicator.transform.position = interactable.interactionAnchor + Vector3.up * 0.5f; // Slightly offset upwards, so the indicator does not intersect with the machine faces
         }
         
         private void UpdateValidPlacementIndicator(Interactable interactable)
@@ -157,21 +154,20 @@ namespace Selmelix.Construction
             
             validPlacement.SetActive(true);
             
-            Interactable interactableBeingBuilt = InteractableBeingBuilt.GetComponent<Interactable>();
             // Dimensions holds how far the footprint extends from the pivot tile: index 0 left, 1
             // up, 2 right, 3 down. For example, 1, 0, 2, 1 gives a width of 4 and a depth of 2.
-            int width = interactableBeingBuilt.Dimensions[0] + interactableBeingBuilt.Dimensions[2] + 1;
-            int depth = interactableBeingBuilt.Dimensions[1] + interactableBeingBuilt.Dimensions[3] + 1;
+            int width = interactable.Dimensions[0] + interactable.Dimensions[2] + 1;
+            int depth = interactable.Dimensions[1] + interactable.Dimensions[3] + 1;
 
-            int widthOffset = interactableBeingBuilt.Dimensions[0] - interactableBeingBuilt.Dimensions[2]; // negative will go left, positive will go right
-            int depthOffset = interactableBeingBuilt.Dimensions[3] - interactableBeingBuilt.Dimensions[1]; // negative will go up, positive will go down
+            int widthOffset = interactable.Dimensions[0] - interactable.Dimensions[2]; // negative will go left, positive will go right
+            int depthOffset = interactable.Dimensions[3] - interactable.Dimensions[1]; // negative will go up, positive will go down
             
             
             validPlacement.transform.localScale = new Vector3(width, 1f, depth);
             // The indicator is moved by half the asymmetry so that it centres on the footprint.
             // For example, left 1 and right 2 gives a widthOffset of −1, which shifts it +0.5 on
             // x.
-            validPlacement.transform.position = interactableBeingBuilt.transform.position - new Vector3(widthOffset/2.0f, 0.0f, depthOffset/2.0f);
+            validPlacement.transform.position = interactable.transform.position - new Vector3(widthOffset/2.0f, 0.0f, depthOffset/2.0f);
             
             if (m_isPlacementValid)
             {

@@ -26,7 +26,7 @@ namespace Selmelix.Input {
 	    private void Awake()
 	    {
 		    // Falls back to the main camera when no camera was assigned in the inspector.
-		    if (!_camera) _camera = Camera.main.GetComponent<Camera>();
+		    if (!_camera) _camera = Camera.main;
 		    if (!_transform) _transform = transform;
 
 		    // The context must exist before OnEnable, which activates it, so it is built in Awake.

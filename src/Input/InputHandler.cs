@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace Selmelix.Input {
@@ -8,13 +9,11 @@ namespace Selmelix.Input {
         [SerializeField] private ActiveContextsRuntimeSet[] activeContexts;
 
         // The enum has duplicate values; each key is polled once. Found once, not every frame.
-        private static readonly KeyCode[] keyCodes = System.Linq.Enumerable.ToArray (System.Linq.Enumerable.Distinct ((KeyCode[]) System.Enum.GetValues (typeof (KeyCode))));
+        private static readonly KeyCode[] keyCodes = ((KeyCode[]) System.Enum.GetValues (typeof (KeyCode))).Distinct ().ToArray ();
 
         private void Update () {
-            var names = keyCodes;
-
-            for (var i = 0; i < names.Length; i++) {
-                var key = (KeyCode) names.GetValue (i);
+            for (var i = 0; i < keyCodes.Length; i++) {
+                var key = keyCodes[i];
 
                 KeyEvent.State? state = null;
 
