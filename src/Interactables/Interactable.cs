@@ -183,9 +183,9 @@ namespace Selmelix.Interactables
             {
                 // Looks up the object by name on every read, so it returns false when no object
                 // named "Managers" exists and is costly in per-frame use.
-                GameObject _tempGameObj = GameObject.Find("Managers");
-                if ((bool)!_tempGameObj) { return false; }
-                return _tempGameObj.GetComponent<Selmelix.Input.SelectionHandling>().selectedInteractable == this;
+                GameObject managers = GameObject.Find("Managers");
+                if (!managers) { return false; }
+                return managers.GetComponent<Selmelix.Input.SelectionHandling>().selectedInteractable == this;
             }
         }
 
@@ -194,9 +194,9 @@ namespace Selmelix.Interactables
         {
             get
             {
-                GameObject _tempGameObj = GameObject.Find("Managers");
-                if (!(bool)_tempGameObj) { return false; }
-                return (_tempGameObj.GetComponent<Selmelix.Construction.InteractableConstruction>().InteractableBeingBuilt == this.gameObject);
+                GameObject managers = GameObject.Find("Managers");
+                if (!managers) { return false; }
+                return (managers.GetComponent<Selmelix.Construction.InteractableConstruction>().InteractableBeingBuilt == this.gameObject);
             }
         }
 
@@ -348,9 +348,9 @@ namespace Selmelix.Interactables
                     _user = actor;
                     _interactionTime = 0;
                     _interactionCompleted = false;
-                    visitor.hunger.ApplyChange((int)hungerOnStart);
-                    visitor.stamina.ApplyChange((int)staminaOnStart);
-                    visitor.health.ApplyChange((int)healthOnStart);
+                    visitor.hunger.ApplyChange(hungerOnStart);
+                    visitor.stamina.ApplyChange(staminaOnStart);
+                    visitor.health.ApplyChange(healthOnStart);
 
                     // Charged at the start of use, before the interaction completes.
                     money.ApplyChange(costOnUsage.value, transform.position);
@@ -433,9 +433,9 @@ namespace Selmelix.Interactables
             Visitor visitor = _user.GetComponent<Visitor>();
             if (visitor)
             {
-                visitor.hunger.ApplyChange((int)hungerOnExit);
-                visitor.stamina.ApplyChange((int)staminaOnExit);
-                visitor.health.ApplyChange((int)healthOnExit);
+                visitor.hunger.ApplyChange(hungerOnExit);
+                visitor.stamina.ApplyChange(staminaOnExit);
+                visitor.health.ApplyChange(healthOnExit);
 
                 Say("COST: " + costOnUsage.value);
                 rating.ApplyChange(ratingOnUsage.value, transform.position);
@@ -455,9 +455,8 @@ namespace Selmelix.Interactables
 
             _user.CompleteTask();
             _user = null;
-            // The popped actor is not used; popping just advances the queue past the finished
-            // user.
-            Actor a = queue.Pop();
+            // Popping advances the queue past the finished user.
+            queue.Pop();
             queue.cnt--;
             TryBreak();
         }
@@ -513,15 +512,15 @@ namespace Selmelix.Interactables
 
         public void GetActorFromQueue()
         {
-            Actor a = queue.Head;
+            Actor head = queue.Head;
             // A head that is gone is dropped, so the next in line is served.
-            if (a == null && queue.Count > 0) { DropHead(); }
-            if (a == null) { return; }
+            if (head == null && queue.Count > 0) { DropHead(); }
+            if (head == null) { return; }
             // The head is released only once it has reached the anchor; until then it stays at the
             // head.
-            if (a.HasArrivedAtTask())
+            if (head.HasArrivedAtTask())
             {
-                a.ReleaseFromQueue();
+                head.ReleaseFromQueue();
             }
         }
 
