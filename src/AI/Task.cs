@@ -112,21 +112,20 @@ namespace Selmelix.AI
         }
 
         /// <summary>
-        /// This returns true when at least one interactable is not occupied, so true means a slot
-        /// is free despite the name.
+        /// True when at least one interactable is not occupied.
         /// </summary>
-        public bool IsOccupied()
+        public bool HasFreeSlot()
         {
-            bool isOccupied = false;
+            bool hasFreeSlot = false;
             foreach (var t in set.Items)
             {
                 if (!t.IsOccupied())
                 {
-                    isOccupied = true;
+                    hasFreeSlot = true;
                 }
             }
 
-            return isOccupied;
+            return hasFreeSlot;
         }
     }
 }

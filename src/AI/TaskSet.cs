@@ -16,7 +16,7 @@ namespace Selmelix.AI
 
         /// <summary>
         /// The first task in the array is the staff task. It is returned only if it has
-        /// interactables and Task.IsOccupied reports a free slot.
+        /// interactables and Task.HasFreeSlot reports a free slot.
         /// </summary>
         public Task StaffTask()
         {
@@ -30,7 +30,7 @@ namespace Selmelix.AI
                 return null;
             }
             
-            if (!tasks[0].IsOccupied())
+            if (!tasks[0].HasFreeSlot())
             {
                 return null;
             }
@@ -82,7 +82,7 @@ namespace Selmelix.AI
             for (int i = 0; i < tasks.Length; i++)
             {
                 // add all available tasks
-                if (tasks[i].isAvailable && tasks[i].CanBeOperated() && tasks[i].IsOccupied())
+                if (tasks[i].isAvailable && tasks[i].CanBeOperated() && tasks[i].HasFreeSlot())
                 {
                     feasableTasks.Add(i);
                     totalWeight += tasks[i].defaultWeight;

@@ -240,22 +240,22 @@ namespace Selmelix.Grid
         {
             // Only a Room neighbour counts as free. Walls, Void and null entries all count as
             // occupied.
-            bool[] types = new bool[8];
+            bool[] occupied = new bool[8];
 
             for (int i = 0; i < 8; i++)
             {
-                types[i] = true;
+                occupied[i] = true;
 
                 if (tiles[i])
                 {
                     if (tiles[i].Type == TileType.Room)
                     {
-                        types[i] = false;
+                        occupied[i] = false;
                     }
                 }
             }
 
-            return types;
+            return occupied;
         }
     }
 }

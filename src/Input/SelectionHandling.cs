@@ -126,10 +126,9 @@ namespace Selmelix.Input {
 
                 var needsPowered = selectedInteractable.RequiresPower;
                 var isPowered = selectedInteractable.IsPowered;
-                    // True means not broken, despite the name.
-                    var isBroken = !selectedInteractable.isBroken;
-                    buildableBrokenText.text = isBroken ? "Perfect" : "Needs Repair";
-                    buildableBrokenText.color = isBroken ? Color.green : Color.red;
+                    var isIntact = !selectedInteractable.isBroken;
+                    buildableBrokenText.text = isIntact ? "Perfect" : "Needs Repair";
+                    buildableBrokenText.color = isIntact ? Color.green : Color.red;
 
                 if (needsPowered)
                 {

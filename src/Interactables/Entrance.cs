@@ -35,7 +35,7 @@ namespace Selmelix.Interactables
                 rotatingObject = this.gameObject;
 
             opened = false;
-            // Stored at start but not read by the shown code.
+            // Stored at start but not read.
             originRot = rotatingObject.transform.localRotation;
 
            

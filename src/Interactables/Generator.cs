@@ -205,9 +205,9 @@ namespace Selmelix.Interactables
                     powered_objects++;
                 }
 
-                Generator p = collider.GetComponent<Generator>();
+                Generator generator = collider.GetComponent<Generator>();
 
-                if (p)
+                if (generator)
                 {
                     generator_objects++;
                 }
