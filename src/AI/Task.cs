@@ -68,17 +68,7 @@ namespace Selmelix.AI
 
             // check capacities of interactables (each interactable has a maximum number of users)
             // there must be at least one slot free to operate the machine
-            bool spaceFound = false; 
-            // The loop keeps going after the first free interactable is found, which does not
-            // change the result.
-            foreach (var item in set.Items)
-            {
-                if (!item.IsOccupied())
-                {
-                    spaceFound = true;
-                }
-            }
-            if (!spaceFound)
+            if (!HasFreeSlot())
             {
                 return NOT_AVAILABLE_WEIGHT;
             }
